@@ -133,7 +133,7 @@ public class AudioCtrl : MonoBehaviour {
         playSound(unitClasses[Random.Range(0, unitClasses.Length)], null, VoiceType.Train, null, false);
     }
     
-    public void playSound(Unit u, VoiceType t, bool atPoint) { playSound(u.classID, u.gameObject, t, null, atPoint); }
+    public void playSound(Unit u, VoiceType t, bool atPoint = false) { playSound(u.classID, u.gameObject, t, null, atPoint); }
     public void playSound(Unit u, Spells sp, bool atPoint) { playSound(u.classID, u.gameObject, VoiceType.Spell, sp, atPoint); }
     private void playSound(UnitClass c, GameObject g, VoiceType t, Spells? sp, bool atPoint) {
         // The level-up effect plays even when a voice line is skipped below.

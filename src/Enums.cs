@@ -19,6 +19,7 @@ public enum DayNight {
 /// </summary>
 [Flags]
 public enum FortressUpgrades {
+	None = 0,
 	citadel = 1,
 	barracks = 3,
 	aetherialTower = 5,

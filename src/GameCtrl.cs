@@ -55,6 +55,7 @@ public class GameCtrl : MonoBehaviour {
 	public Texture2D blackbg;
 	public bool splashup;
 	public GUIStyle font;
+	public Material pathMaterial;
 	private List<string> gamedata;
 	private byte version = 2;
 
@@ -93,6 +94,7 @@ public class GameCtrl : MonoBehaviour {
 		optionsPaused = false;
 		focused = true;
 		entities = new List<Entity>();
+		pathMaterial = new Material(Shader.Find("Diffuse"));
 		Entity._entityID = 0;
 		walkRate = new float[GameProperties.nPlayers];
 		for (int i = 0; i < GameProperties.nPlayers; i++) {
@@ -750,9 +752,9 @@ public class GameCtrl : MonoBehaviour {
 
 	public static void testString(BinaryReader br, string s) {
 		if (br.ReadString() != s) {
-			Debug.LogError("expected " + s);
+			UnityEngine.Debug.LogError("expected " + s);
 		} else {
-			Debug.Log("seen " + s);
+			UnityEngine.Debug.Log("seen " + s);
 		}
 	}
 

@@ -441,7 +441,7 @@ public class MapCtrl : MonoBehaviour {
 		return Mathf.Abs(p1.height - p2.height) > MapCtrl.cliffHeight;
 	}
 
-	public bool IsImpassable (Point ij, Point dij, int play) {
+	public bool IsImpassable (Point ij, Point dij, int play = -1) {
 		if (HasCliff(ij, dij))
 			return true;
 		//if water meets land, it's a cliff

@@ -395,7 +395,7 @@ public class SelectionCtrl : MonoBehaviour
 									GameCtrl.me.msg.addMessage("It is not your turn");
 									return;
 								}
-							u.attack(o);
+							u.attack(o, false);
 						}
 						else if (u.p.Distance(p) > u.p.Distance(p + dir))
 							GameCtrl.me.units.Move(p + dir);

@@ -233,7 +233,7 @@ public class StructureCtrl : MonoBehaviour {
 			bw.Write((byte)s.structureID);
 			bw.Write((sbyte)s.player);
 			bw.Write(s.dir);
-			s.save(bw);
+			s.save(bw, false);
 		}
 	}
 	

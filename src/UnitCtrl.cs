@@ -268,7 +268,7 @@ public class UnitCtrl : MonoBehaviour {
 			if(u is Illusion) {
 				bw.Write(((Illusion)u).fatherID);
 			}
-			u.save(bw);
+			u.save(bw, false);
 		}
 	}
 	
