@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -11,8 +12,12 @@ using Xunit;
 static class Play {
 	static StringWriter output;
 
+	public static string NewDataPath() {
+		return Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid());
+	}
+
 	public static void Start(string level, int seed = 1) {
-		Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid()));
+		Environment.SetEnvironmentVariable("GAME_DATA_PATH", NewDataPath());
 		Levels.Register();
 		Player.output = output = new StringWriter();
 		Player.Start(level);
@@ -24,5 +29,20 @@ static class Play {
 		output.GetStringBuilder().Clear();
 		foreach (string c in commands) Player.Execute(c);
 		return output.ToString();
+	}
+
+	/// <summary>Runs the built game as its own process, as the README's start does, and returns its output.</summary>
+	public static string Process(string dataPath, params string[] commands) {
+		ProcessStartInfo info = new ProcessStartInfo("dotnet", typeof(Levels).Assembly.Location) {
+			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
+		info.Environment["GAME_DATA_PATH"] = dataPath;
+		using (System.Diagnostics.Process p = System.Diagnostics.Process.Start(info)) {
+			p.StandardInput.Write(string.Join("\n", commands) + "\n");
+			p.StandardInput.Close();
+			System.Threading.Tasks.Task<string> err = p.StandardError.ReadToEndAsync();
+			string output = p.StandardOutput.ReadToEnd();
+			Assert.True(p.WaitForExit(120000), "the game did not end");
+			return output;
+		}
 	}
 }

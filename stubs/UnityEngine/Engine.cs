@@ -98,17 +98,17 @@ namespace UnityEngine {
 		internal static void Frame() {
 			List<MonoBehaviour> all = Behaviours();
 			foreach (MonoBehaviour b in all) {
-				if (!b.started && !b.destroyed) { b.started = true; Send(b, "Start"); }
+				if (!b.started && Live(b)) { b.started = true; Send(b, "Start"); }
 			}
-			foreach (MonoBehaviour b in all) if (!b.destroyed && b.enabled) Send(b, "FixedUpdate");
-			foreach (MonoBehaviour b in all) if (!b.destroyed && b.enabled) Send(b, "Update");
+			foreach (MonoBehaviour b in all) if (Live(b)) Send(b, "FixedUpdate");
+			foreach (MonoBehaviour b in all) if (Live(b)) Send(b, "Update");
 			Input.MouseMessages();
 			foreach (Coroutine c in coroutines.ToArray()) {
 				if (!c.done && Ready(c)) Step(c);
 			}
 			coroutines.RemoveAll(c => c.done);
 			GUI.BeginFrame();
-			foreach (MonoBehaviour b in Behaviours()) if (!b.destroyed && b.enabled) Send(b, "OnGUI");
+			foreach (MonoBehaviour b in Behaviours()) if (Live(b)) Send(b, "OnGUI");
 			GUI.EndFrame();
 			DestroyDue();
 			if (pendingLevel != null) LoadPending();
@@ -116,6 +116,8 @@ namespace UnityEngine {
 			frame++;
 			time = frame * (double)delta;
 		}
+
+		static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabled && b.gameObject.activeInHierarchy; }
 
 		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine) {
 			Coroutine c = new Coroutine { routine = routine, owner = owner };

@@ -42,7 +42,7 @@ namespace UnityEngine {
 					Engine.Frame();
 					foreach (GameObject o in Engine.objects.ToArray()) {
 						TextMesh t = o.GetComponent<TextMesh>();
-						if (t != null && o.activeInHierarchy && !o.asset) output.WriteLine("text \"" + t.text + "\" " + Label(o));
+						if (t != null && o.activeInHierarchy && !o.asset && (o.renderer == null || o.renderer.enabled)) output.WriteLine("text \"" + t.text + "\" " + Label(o));
 					}
 					foreach (GameObject o in Engine.objects.ToArray()) {
 						GUITexture t = o.GetComponent<GUITexture>();
