@@ -132,6 +132,11 @@ public static class Levels {
 		Goto(page, "back", "Back", 0).cmd = "back";
 	}
 
+	/// <summary>
+	/// The game's controller, which builds everything else, and the main camera.
+	/// </summary>
 	public static void MainGame() {
+		new GameObject("Main Camera", typeof(Camera));
+		new GameObject("GameCtrl").AddComponent<GameCtrl>();
 	}
 }

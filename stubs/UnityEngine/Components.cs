@@ -155,7 +155,7 @@ namespace UnityEngine {
 	public class GUILayer : Behaviour { }
 
 	public sealed class Terrain : Behaviour {
-		public TerrainData terrainData { get; set; }
+		public TerrainData terrainData { get; set; } = new TerrainData();
 	}
 	public sealed class TerrainData : Object {
 		public Vector3 size { get; set; }

@@ -20,6 +20,7 @@ namespace UnityEngine {
 		static Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
 
 		internal static void Reset() {
+			Network.Close();
 			foreach (GameObject g in objects) g.destroyed = true;
 			objects.Clear(); destroyQueue.Clear(); coroutines.Clear();
 			loadedLevel = ""; pendingLevel = null; quit = false; frame = 0; time = 0;
@@ -96,6 +97,7 @@ namespace UnityEngine {
 
 		/// <summary>One frame: Start, FixedUpdate, Update, coroutines, OnGUI, then destruction and level loads.</summary>
 		internal static void Frame() {
+			Network.Pump();
 			List<MonoBehaviour> all = Behaviours();
 			foreach (MonoBehaviour b in all) {
 				if (!b.started && Live(b)) { b.started = true; Send(b, "Start"); }
