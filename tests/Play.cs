@@ -24,6 +24,15 @@ static class Play {
 		UnityEngine.Random.seed = seed;
 	}
 
+	/// <summary>From the main menu, a new local game against the AI or hot seat, played on once it has loaded.</summary>
+	public static GameCtrl LocalGame(bool ai, int seed = 1) {
+		Start("MainMenu", seed);
+		Do("wait 0.1", "click single", ai ? "click startAI" : "click starthotseat");
+		for (int i = 0; i < 900 && (GameCtrl.me == null || GameCtrl.me.loading); i++) Player.Execute("wait 0.1");
+		Assert.False(GameCtrl.me.loading, "the game did not load");
+		return GameCtrl.me;
+	}
+
 	/// <summary>Runs the commands and returns what they printed.</summary>
 	public static string Do(params string[] commands) {
 		output.GetStringBuilder().Clear();
