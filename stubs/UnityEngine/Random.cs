@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public static class Random
     {
-        static int m_seed;
         static uint sx, sy, sz, sw;
 
         /// Seeded from UNITY_RANDOM_SEED when set, else from the time at startup.
@@ -17,13 +16,13 @@ namespace UnityEngine
             seed = s;
         }
 
-        /// The seed last set; setting it restarts the sequence, the same seed giving the same numbers in every process.
+        /// Read, the generator's current state (it moves on as numbers are drawn); set, it restarts the sequence, the
+        /// same seed giving the same numbers in every process.
         public static int seed
         {
-            get { return m_seed; }
+            get { return (int)((sx ^ sw) & 0x7fffffffu); }
             set
             {
-                m_seed = value;
                 sx = (uint)value;
                 sy = sx * 1812433253u + 1u;
                 sz = sy * 1812433253u + 1u;
