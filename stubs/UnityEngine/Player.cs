@@ -67,6 +67,12 @@ namespace UnityEngine {
 					break;
 				case "click":
 				case "rclick":
+					if (arg == "" && w[0] == "click") {
+						GUI.click = new Vector2(Input.mouse.x, Screen.height - Input.mouse.y);
+						Input.Click(0);
+						Engine.Frame();
+						break;
+					}
 					g = Find(arg);
 					if (g != null) {
 						MoveTo(g);
