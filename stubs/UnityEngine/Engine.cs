@@ -21,7 +21,8 @@ namespace UnityEngine {
 
 		internal static void Reset() {
 			Network.Close();
-			foreach (GameObject g in objects.ToArray()) DestroyObject(g); destroyQueue.Clear(); coroutines.Clear();
+			foreach (GameObject g in objects.ToArray()) DestroyObject(g);
+			destroyQueue.Clear(); coroutines.Clear();
 			loadedLevel = ""; pendingLevel = null; quit = false; frame = 0; time = 0;
 			Input.Reset(); GUI.Reset(); PlayerPrefs.Reload();
 		}
