@@ -10,9 +10,10 @@ public class Buff {
 	public Spells spell;
 	public Unit caster, linkedTo;
 	/// <summary>
-	/// -1 lasts forever, 0 is removed at the next check, and 1 or more counts down.
+	/// -1 lasts forever, 0 is removed at the next check, and 1 or more counts down. The buffs that
+	/// set none (random buffs, monuments) last until their effect removes them.
 	/// </summary>
-	public int duration;
+	public int duration = -1;
 	public float val;
 	/// <summary>
 	/// Owner; -1 belongs to no player.
