@@ -37,7 +37,7 @@ public class Monument : Structure {
                 ((Unit)e).attackDamage -= (int)Abilities.spellDamage(Spells.monument, 0, null);
             }
         }
-        base.Die();
+        base.RemoveSelf();
     }
     
     public override string abilityActive() {
