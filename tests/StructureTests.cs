@@ -106,7 +106,7 @@ public class StructureTests : IDisposable {
 		NextDay();
 		Buy("Giant Ballista");
 		Unit near = Place(UnitClass.Conscript, 1, Free(f.p, 2)), far = Place(UnitClass.Conscript, 1, g.map.findSpot(g.str.fortress[1].p, 1));
-		Do("click " + Id(f), "key R", "click " + Id(near));
+		Do("click " + Id(f), "press TargetButtonUp", "click " + Id(near));
 		Assert.Equal(new[] { 33, 3 }, new[] { near.curHealth, f.ballistaCD });
 		Assert.Contains("Ballista is reloading.", Screen("key R"));
 		NextDay(3);
@@ -136,7 +136,11 @@ public class StructureTests : IDisposable {
 	[Fact]
 	public void ASiegeWallBlocksEnemiesTakesTheirAttacksAndPoursBoilingOil() {
 		Fortress f = Start().str.fortress[0];
-		Do("key U", "press Siege Walls", "click " + Id((f.p + MapCtrl.D[1]).index(g.map.tilearray)), "key Escape");
+		string tile = Id((f.p + MapCtrl.D[1]).index(g.map.tilearray));
+		Do("key U", "press Siege Walls", "click " + tile);
+		Assert.Contains("There is already a wall there.", Screen("click " + tile));
+		Assert.Contains("Cannot build so far from the fortress.", Screen("click " + Id(g.str.fortress[1])));
+		Do("key Escape");
 		SiegeWalls w = null;
 		foreach (Structure s in g.str.structures) if (s is SiegeWalls) w = (SiegeWalls)s;
 		Assert.Equal(new[] { 1975, 300 }, new[] { g.gold[0], w.curHealth });
@@ -149,7 +153,7 @@ public class StructureTests : IDisposable {
 		Assert.False(g.map.IsImpassable(a, w.dir, 0));
 		Unit blue = Place(UnitClass.Conscript, 0, b);
 		int gold = g.gold[0];
-		Do("key U", "press Boiling Oil", "click " + Id(w), "key Escape", "click " + Id(w), "key S");
+		Do("key U", "press Boiling Oil", "click " + Id(w), "key Escape", "click " + Id(w), "press AbilityButtonUp");
 		Assert.Equal(new[] { 120, gold - 40 }, new[] { red.curHealth, g.gold[0] });
 		Assert.Equal(FortressUpgrades.siegeWalls, w.state);
 		NextDay();
@@ -160,7 +164,7 @@ public class StructureTests : IDisposable {
 	[Fact]
 	public void AFarmOnANeighbourRaisesTheFoodCap() {
 		Fortress f = Start().str.fortress[0];
-		Buy("Farm");
+		Screen("press UpgradesButtonUp", "wait 0.1", "press Farm");
 		Assert.Equal(new[] { 75, 1950 }, new[] { g.unitcaps[0], g.gold[0] });
 		int farms = 0;
 		foreach (Point q in Point.HexSurrounding(f.p, 1)) {
@@ -215,7 +219,7 @@ public class StructureTests : IDisposable {
 		g.str.CreateStructure(StructureType.Monument, 0, site);
 		Structure monument = (Structure)site.index(g.selector.occupied);
 		Assert.Equal(25, own.attackDamage);
-		Do("click " + Id(monument), "key K");
+		Do("click " + Id(monument), "press DemolishButtonUp");
 		Assert.Equal(2000 - 40 + 50, g.gold[0]);
 		Assert.DoesNotContain(monument, g.str.structures);
 		Assert.Null(site.index(g.selector.occupied));
