@@ -21,7 +21,7 @@ namespace UnityEngine {
 
 		internal static void Reset() {
 			Network.Close();
-			foreach (GameObject g in objects) g.destroyed = true;
+			foreach (GameObject g in objects) { g.destroyed = true; foreach (Component c in g.components) c.destroyed = true; }
 			objects.Clear(); destroyQueue.Clear(); coroutines.Clear();
 			loadedLevel = ""; pendingLevel = null; quit = false; frame = 0; time = 0;
 			Input.Reset(); GUI.Reset(); PlayerPrefs.Reload();
