@@ -42,9 +42,9 @@ public class Buff {
 	}
 
 	/// <summary>
-	/// Reads one buff and changes nothing else, so it can also be used just to skip a saved buff.
-	/// caster and linkedTo are looked up in GameCtrl.me.entities as it is at the time of the call;
-	/// an ID with no unit there gives null.
+	/// Reads one buff and changes nothing in the game, so it can also be used just to skip a saved
+	/// buff. caster and linkedTo stay null until resolveIDs, because a save's tiles are read before
+	/// its units.
 	/// </summary>
 	public static Buff load(BinaryReader br) {
 		Buff b = new Buff();
@@ -55,9 +55,25 @@ public class Buff {
 		b.spellLevel = br.ReadInt32();
 		b.debuff = br.ReadBoolean();
 		b.visibleByEnemy = br.ReadBoolean();
-		b.caster = unitByID(br.ReadInt32());
-		b.linkedTo = unitByID(br.ReadInt32());
+		b.casterID = br.ReadInt32();
+		b.linkedID = br.ReadInt32();
+		unresolved.Add(b);
 		return b;
+	}
+
+	int casterID, linkedID;
+	static List<Buff> unresolved = new List<Buff>();
+
+	/// <summary>
+	/// Gives every buff read since the last call its caster and linkedTo from GameCtrl.me.entities;
+	/// called once all entities of a save are loaded. An ID with no unit there gives null.
+	/// </summary>
+	public static void resolveIDs() {
+		foreach (Buff b in unresolved) {
+			b.caster = unitByID(b.casterID);
+			b.linkedTo = unitByID(b.linkedID);
+		}
+		unresolved.Clear();
 	}
 
 	static Unit unitByID(int id) {

@@ -228,7 +228,10 @@ public class Entity : MonoBehaviour {
 	}
 	
 	public virtual void load(BinaryReader br) {
+		// Init gave this entity the next free ID; it goes back to its saved ID and that slot.
+		GameCtrl.me.entities[entityID] = null;
 		entityID = br.ReadInt32();
+		GameCtrl.me.entities[entityID] = this;
 		curHealth = br.ReadInt32();
 		health = br.ReadInt32();
 		armor = br.ReadInt32();

@@ -335,7 +335,9 @@ public class GameCtrl : MonoBehaviour {
 		if (checkpoint())
 			yield return null;
 
-		units.StartTurn();
+		// A loaded game goes on in the turn it was saved in, which has already started.
+		if (!GameProperties.loadGame)
+			units.StartTurn();
 
 		if (str.fortress == null) {
 			msg.showFortressFail();
@@ -746,6 +748,7 @@ public class GameCtrl : MonoBehaviour {
 		yield return StartCoroutine(map.loadGame(br));
 		yield return StartCoroutine(units.loadGame(br));
 		yield return StartCoroutine(str.loadGame(br));
+		Buff.resolveIDs();
 
 		br.Close();
 	}

@@ -253,6 +253,17 @@ public class StructureCtrl : MonoBehaviour {
 			Point dir = br.ReadPoint();
 			Vector3 startpos = GameCtrl.me.map.HexPosition3D(p, true);
 			Quaternion rot = Quaternion.LookRotation(MapCtrl.HexPosition(dir));
+			if(classID == StructureType.SiegeWalls) {
+				// Rebuilt as Fortress.BuildWall makes a wall: its prefab on the edge, registered
+				// under that edge instead of occupying the tile.
+				GameObject go = (GameObject) Instantiate(Resources.Load("Models/Structures/Siege Walls"),
+					GameCtrl.me.map.HexPosition3D((Vector2)p+0.5f*(Vector2)dir, true), rot);
+				SiegeWalls wall = go.AddComponent<SiegeWalls>();
+				wall.Init(p, player, dir);
+				wall.FixPosition();
+				wall.load(br);
+				continue;
+			}
 			GameObject structure = (GameObject) Instantiate(
 				Resources.Load("Models/Structures/" + EntityStats.name(classID)
 			      + (EntityStats.colored(classID) ? " " + GameProperties.colorNames[player] : "")),

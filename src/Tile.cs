@@ -344,6 +344,15 @@ public class Tile : MonoBehaviour {
 				r.transform.name = "RB";
 				r.transform.parent = transform;
 			}
+			// The trap model is not saved either; turn changes look it up under the tile. As when
+			// set, it is hidden unless it belongs to the active player.
+			if (b.spell == Spells.setTrap) {
+				GameObject r = (GameObject) Instantiate(Resources.Load("Models/Beartrap"), MapCtrl.HexPosition((Vector2)p), Quaternion.identity);
+				r.transform.name = "trap";
+				r.transform.parent = transform;
+				if (b.player != GameCtrl.me.activePlayer)
+					Entity.setVisible(r.transform, false);
+			}
 		}
 	}
 }
