@@ -276,7 +276,9 @@ public class GameCtrl : MonoBehaviour {
 		}
 		lastSelection = new Entity[GameProperties.nPlayers];
 
-		map.CreateTerrain();
+		// A loaded game makes the sea as soon as its map is read, before its units light their tiles.
+		if (!GameProperties.loadGame)
+			map.CreateTerrain();
 		if (checkpoint("map.CreateTerrain"))
 			yield return null;
 
@@ -335,7 +337,9 @@ public class GameCtrl : MonoBehaviour {
 		if (checkpoint())
 			yield return null;
 
-		units.StartTurn();
+		// A loaded game goes on in the turn it was saved in, which has already started.
+		if (!GameProperties.loadGame)
+			units.StartTurn();
 
 		if (str.fortress == null) {
 			msg.showFortressFail();
@@ -744,8 +748,10 @@ public class GameCtrl : MonoBehaviour {
 		}
 
 		yield return StartCoroutine(map.loadGame(br));
+		map.CreateTerrain();
 		yield return StartCoroutine(units.loadGame(br));
 		yield return StartCoroutine(str.loadGame(br));
+		Buff.resolveIDs();
 
 		br.Close();
 	}

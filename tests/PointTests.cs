@@ -24,6 +24,7 @@ public class PointTests {
 		Assert.Equal(4, corner.Count);
 		Assert.All(corner, p => Assert.True(p.Length() <= 3));
 		Assert.Empty(Point.HexSurrounding(Point.zero, -1));
+		GameProperties.mapsize = 15;
 	}
 
 	[Fact]
@@ -43,6 +44,7 @@ public class PointTests {
 		Assert.Equal(new Point(-4, 0), all[0]);
 		for (int k = 1; k < all.Count; k++)
 			Assert.True(all[k].i > all[k - 1].i || all[k].i == all[k - 1].i && all[k].j == all[k - 1].j + 1);
+		GameProperties.mapsize = 15;
 	}
 
 	[Fact]
