@@ -57,8 +57,9 @@ public class AICtrl : MonoBehaviour {
             // happened for a second.
             lastAction = Time.time;
             Unit closest = null;
+            // A dying unit has already freed its tile (Unit.Die), so it is no target.
             foreach (Unit duderbad in GameCtrl.me.units.units) {
-                if (duderbad.player != player && (closest == null || duder.p.Distance(duderbad.p) < duder.p.Distance(closest.p))) {
+                if (duderbad.player != player && duderbad.curHealth > 0 && (closest == null || duder.p.Distance(duderbad.p) < duder.p.Distance(closest.p))) {
                     closest = duderbad;
                 }
             }
@@ -67,7 +68,10 @@ public class AICtrl : MonoBehaviour {
             Point p = (closest == null) ? GameCtrl.me.str.fortress[0].p  :  closest.p;
 
             if (duder.p.Distance(p) <= duder.attackRange) { // Close enough to enemy, attack
+                int ap = duder.curAxnPoints;
                 duder.attack(p.index(GameCtrl.me.selector.occupied), false);
+                // A refused attack (a silenced unit) spends no action points, so the unit stops.
+                if (duder.curAxnPoints == ap) break;
             } else { // Enemy far away, move closer
                 CoroutineCallback cc = new CoroutineCallback();
                 // Returning false from the waypoint callback also resumes the coroutine below once
@@ -76,8 +80,10 @@ public class AICtrl : MonoBehaviour {
                 string err = duder.Move(p);
                 if (err != null) {
                     print(err);
-                    // A failed move puts the unit into healing.
+                    // A failed move puts the unit into healing; no step follows, so there is
+                    // nothing to wait for.
                     duder.setHeal(true);
+                    break;
                 }
                 // Waits for the move to finish before re-evaluating the nearest enemy.
                 yield return StartCoroutine(cc.coroutine());
