@@ -21,8 +21,7 @@ namespace UnityEngine {
 
 		internal static void Reset() {
 			Network.Close();
-			foreach (GameObject g in objects) g.destroyed = true;
-			objects.Clear(); destroyQueue.Clear(); coroutines.Clear();
+			foreach (GameObject g in objects.ToArray()) DestroyObject(g); destroyQueue.Clear(); coroutines.Clear();
 			loadedLevel = ""; pendingLevel = null; quit = false; frame = 0; time = 0;
 			Input.Reset(); GUI.Reset(); PlayerPrefs.Reload();
 		}
