@@ -12,7 +12,6 @@ public class JoinGameMenu : MonoBehaviour {
     float lastRefresh=-60;
 
 	void Start () {
-        current=false;
         curHosts=new List<GameObject>();
 	}
 	

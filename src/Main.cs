@@ -91,7 +91,11 @@ public static class Levels {
 		Text(page, "hostname", "");
 		Text(page, "opponentname", "");
 		Goto(page, "settingsbtn", "Settings", 6);
-		Entry<Lobby>(page, "startbtn", "Start").cmd = "start";
+		Lobby start = Entry<Lobby>(page, "startbtn", "Start");
+		start.cmd = "start";
+		// Hidden until an opponent joins the host: Lobby only ever shows it.
+		start.renderer.enabled = false;
+		start.collider.enabled = false;
 		Entry<Lobby>(page, "leave", "Leave").cmd = "leave";
 
 		MainMenuScript menu = root.AddComponent<MainMenuScript>();

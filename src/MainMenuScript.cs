@@ -29,8 +29,8 @@ public class MainMenuScript : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The host page stays current in the lobby (page 10), which hosting opens, so that the server
-	/// stops only when the player leaves both.
+	/// The host page stays current in the lobby (page 10), which hosting opens, and in the settings
+	/// that the lobby opens while hosting, so that the server stops only when the player leaves them.
 	/// </summary>
 	public void goTo(int page) {
 		foreach (Transform child in transform) {
@@ -38,7 +38,7 @@ public class MainMenuScript : MonoBehaviour {
 			child.gameObject.SetActive(current);
 			HostGameMenu host = child.GetComponent<HostGameMenu>();
 			if (host != null) {
-				host.SetCurrent(current || page == 10);
+				host.SetCurrent(current || page == 10 || (page == 6 && Network.isServer));
 			}
 			JoinGameMenu join = child.GetComponent<JoinGameMenu>();
 			if (join != null) {
