@@ -15,7 +15,7 @@ namespace UnityEngine {
 
 		internal static void Reset() {
 			held.Clear(); down.Clear(); releaseAfter.Clear(); typed = ""; mouseDown = new bool[3];
-			hovered = clicked = null; mouse = new Vector3(Screen.width / 2, Screen.height / 2, 0);
+			hovered = hoverNext = clicked = null; mouse = new Vector3(Screen.width / 2, Screen.height / 2, 0);
 		}
 
 		/// <summary>A key goes down; with once it is released after this frame.</summary>
@@ -31,21 +31,23 @@ namespace UnityEngine {
 		internal static bool Clicking { get { return mouseDown[0] || mouseDown[1]; } }
 		internal static KeyCode? FirstDown { get { foreach (KeyCode k in down) return k; return null; } }
 
-		/// <summary>Moves the mouse over an object: OnMouseExit and OnMouseEnter as the hover changes.</summary>
-		internal static void Hover(GameObject g) {
-			if (hovered == g) return;
-			GameObject old = hovered;
-			hovered = g;
-			if (old != null && !old.destroyed) Engine.SendTo(old, "OnMouseExit");
-			if (g != null) Engine.SendTo(g, "OnMouseEnter");
-		}
-		/// <summary>After Update, as Unity: OnMouseDown on a clicked object, OnMouseOver on the hovered one.</summary>
+		/// <summary>Moves the mouse over an object; its messages come in the next frame.</summary>
+		internal static void Hover(GameObject g) { hoverNext = g; }
+		static GameObject hoverNext;
+		/// <summary>After Start and Update, OnMouseExit and OnMouseEnter as the hover changes, OnMouseDown on a clicked
+		/// object, OnMouseOver on the hovered one.</summary>
 		internal static void MouseMessages() {
+			if (hovered != hoverNext) {
+				GameObject old = hovered;
+				hovered = hoverNext;
+				if (old != null && !old.destroyed) Engine.SendTo(old, "OnMouseExit");
+				if (hovered != null) Engine.SendTo(hovered, "OnMouseEnter");
+			}
 			if (clicked != null && !clicked.destroyed && mouseDown[0]) Engine.SendTo(clicked, "OnMouseDown");
 			clicked = null;
 			if (hovered != null && !hovered.destroyed && hovered.activeInHierarchy) Engine.SendTo(hovered, "OnMouseOver");
 		}
-		internal static void Forget(GameObject g) { if (hovered == g) hovered = null; }
+		internal static void Forget(GameObject g) { if (hovered == g) hovered = null; if (hoverNext == g) hoverNext = null; }
 
 		internal static void EndFrame() {
 			down.Clear();
