@@ -9,6 +9,8 @@ public class Monument : Structure {
     /// </summary>
     public override void Init(Point pos, int play, StructureType id, Point dir) {
         base.Init(pos, play, id, dir);
+        // A loaded game reads these buffs and bonuses back with its tiles and units.
+        if (GameProperties.loadGame && GameCtrl.me.loading) return;
         //give provided buffs
         Buff mon = new Buff();
         mon.spell = Spells.monument;

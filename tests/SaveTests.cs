@@ -84,6 +84,7 @@ public class SaveTests {
 		r.gainXP(100);
 		Assert.True(f.Upgrade(FortressUpgrades.citadel));
 		Assert.Contains(MapCtrl.D, d => f.BuildWall(f.p + d, d, FortressUpgrades.siegeWalls));
+		Assert.True(g.str.CreateStructure(StructureType.Monument, 0, Point.HexSurrounding(r.p, 2).First(q => free(q))));
 		int rangerID = r.entityID, warlockID = wl.entityID, enemyID = g.units.units.OfType<Conscript>().Single().entityID;
 		Play.Do("wait 3");
 		string before = Describe(g);
