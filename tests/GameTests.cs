@@ -4,16 +4,27 @@ using UnityEngine;
 using Xunit;
 
 public class GameTests {
+	/// <summary>Plays with these map settings, then puts the defaults back for the other tests.</summary>
+	static void WithSettings(int mapsize, float height, int terrain, System.Action play) {
+		GameProperties.mapsize = mapsize;
+		GameProperties.terrainFactor = height;
+		GameProperties.distributionType = terrain;
+		try {
+			play();
+		} finally {
+			GameProperties.mapsize = 15;
+			GameProperties.terrainFactor = 4;
+			GameProperties.distributionType = 0;
+		}
+	}
+
 	static List<Tile> Tiles(GameCtrl game) {
 		return Point.HexLoop().Select(p => p.index(game.map.tilearray)).ToList();
 	}
 
 	[Fact]
 	public void ALocalGameIsMadeFromTheSettings() {
-		GameProperties.mapsize = 10;
-		GameProperties.terrainFactor = 0.1f;
-		GameProperties.distributionType = 5;
-		try {
+		WithSettings(10, 0.1f, 5, () => {
 			Play.Start("MainMenu");
 			Play.Do("wait 0.1", "click single", "click startAI", "wait 2.2");
 			Transform bar = GameObject.Find("progress").transform;
@@ -33,11 +44,7 @@ public class GameTests {
 			Assert.Contains("label \"Day: 1\"", hud);
 			Assert.Contains("label \"0/50\"", hud);
 			Assert.Contains("label \"" + game.gold[0] + "\"", hud);
-		} finally {
-			GameProperties.mapsize = 15;
-			GameProperties.terrainFactor = 4;
-			GameProperties.distributionType = 0;
-		}
+		});
 	}
 
 	[Fact]
@@ -81,20 +88,13 @@ public class GameTests {
 
 	[Fact]
 	public void WhenTheFortressesCannotBePlacedTheMessageShowsAndAKeyReturnsToTheMenu() {
-		GameProperties.mapsize = 10;
-		GameProperties.terrainFactor = 16;
-		GameProperties.distributionType = 7;
-		try {
+		WithSettings(10, 16, 7, () => {
 			GameCtrl game = Play.LocalGame(false, 2);
 			Assert.Null(game.str.fortress);
 			Assert.Contains("Could not place fortresses on map", Play.Do("screen"));
 			Play.Do("key Return", "wait 0.5");
 			Assert.Equal("MainMenu", Application.loadedLevelName);
-		} finally {
-			GameProperties.mapsize = 15;
-			GameProperties.terrainFactor = 4;
-			GameProperties.distributionType = 0;
-		}
+		});
 	}
 
 	[Fact]
