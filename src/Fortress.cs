@@ -147,7 +147,7 @@ public class Fortress : Structure {
         // Rejected only if both hexes of the edge lie beyond the map radius.
         if(coord.Length() > GameProperties.mapsize-1)
             if((coord+dir).Length() > GameProperties.mapsize-1) return false;
-        if(GameProperties.networked && GameCtrl.me.activePlayer != GameCtrl.me.currentPlayer) {
+        if(GameProperties.networked && player != GameCtrl.me.currentPlayer) {
             GameCtrl.me.msg.addMessage("It is not your turn");
             return false;
         }
@@ -172,10 +172,11 @@ public class Fortress : Structure {
                 GameCtrl.me.msg.addMessage("Cannot build there.");
                 return false;
             }
-            if(!GameCtrl.me.NeedGold(GameCtrl.me.activePlayer, EntityStats.price(u))) {
+            if(!GameCtrl.me.NeedGold(player, EntityStats.price(u))) {
                 print("Not enough money for upgrade!");
                 return false;
             }
+            if(GameProperties.networked && player == GameCtrl.me.activePlayer) NetworkCtrl.me.networkView.RPC("buildWall", RPCMode.OthersBuffered, coord.i, coord.j, dir.i, dir.j, (int)u, player);
             print("Making wall for "+player);
             // Placed at the midpoint of the edge, facing along dir.
             Vector3 pos = GameCtrl.me.map.HexPosition3D((Vector2)coord+0.5f*(Vector2)dir, true);
@@ -200,10 +201,11 @@ public class Fortress : Structure {
                 GameCtrl.me.msg.addMessage("The boiling oil cannot be built again so soon.");
                 return false;
             }
-            if(!GameCtrl.me.NeedGold(GameCtrl.me.activePlayer, EntityStats.price(u))) {
+            if(!GameCtrl.me.NeedGold(player, EntityStats.price(u))) {
                 print("Not enough money for upgrade!");
                 return false;
             }
+            if(GameProperties.networked && player == GameCtrl.me.activePlayer) NetworkCtrl.me.networkView.RPC("buildWall", RPCMode.OthersBuffered, coord.i, coord.j, dir.i, dir.j, (int)u, player);
             // The wall is turned to match the orientation the player picked before the oil is
             // added.
             if(flipped) wall.Flip();

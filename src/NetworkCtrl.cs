@@ -564,13 +564,39 @@ public class NetworkCtrl : MonoBehaviour {
 	public void castSpell(int caster, int req, int i, int j, int spell)
 	{
 		Point p = new Point(i, j);
-		Unit u = GameCtrl.me.entities[caster] as Unit;
+		Entity u = GameCtrl.me.entities[caster];
 		if((req & 5) != 0)
 			u.cast(p.index<Entity>(GameCtrl.me.selector.occupied), (Spells) spell);
 		else if((req & 2) != 0)
 			u.cast(p.index<Tile>(GameCtrl.me.map.tilearray), (Spells) spell);
 		else if(req == 8)
 			u.cast(u, (Spells) spell);
+	}
+	
+	// Rolls that the side whose player acts made and handed on, in the order it made them.
+	public Queue<int> rolls = new Queue<int>();
+	
+	/// <summary>
+	/// True on the side whose player does not act now: it takes the acting side's rolls instead of its own.
+	/// </summary>
+	public static bool receiving { get { return GameProperties.networked && GameCtrl.me.activePlayer != GameCtrl.me.currentPlayer; } }
+	
+	/// <summary>
+	/// A roll from min to max (excluded), made once on the side whose player acts and handed on to the other side,
+	/// which takes the rolls handed on to it in order.
+	/// </summary>
+	public static int range(int min, int max)
+	{
+		if(receiving) return me.rolls.Dequeue();
+		int r = UnityEngine.Random.Range(min, max);
+		if(GameProperties.networked) me.networkView.RPC("roll", RPCMode.Others, r);
+		return r;
+	}
+	
+	[RPC]
+	public void roll(int r)
+	{
+		rolls.Enqueue(r);
 	}
 	
 	[RPC]
@@ -670,6 +696,12 @@ public class NetworkCtrl : MonoBehaviour {
 			GameCtrl.me.str.BuildFarm(player, new Point(i, j));
 		else
 			GameCtrl.me.str.fortress[player].Upgrade(u);
+	}
+	
+	[RPC]
+	public void buildWall(int i, int j, int di, int dj, int up, int player)
+	{
+		GameCtrl.me.str.fortress[player].BuildWall(new Point(i, j), new Point(di, dj), (FortressUpgrades) up);
 	}
 	
 	[RPC]
