@@ -46,12 +46,22 @@ public class Marauder : Unit {
 		// Val is a percent miss chance: a roll from 1 to 100 below val misses, so a val of 30
 		// misses 29% of the time. A miss still goes through the base so hitBy and soul link still
 		// apply.
-		if (Abilities.hasBuff (buffs, Spells.intimidate) && UnityEngine.Random.Range(1,101) < Abilities.getBuff(buffs, Spells.intimidate).val) {
+		// In a networked game the acting side's roll decides; a hit that comes before that roll waits for it.
+		if (Abilities.hasBuff (buffs, Spells.intimidate) && NetworkCtrl.receiving && NetworkCtrl.me.rolls.Count == 0) {
+			StartCoroutine(awaitRoll(amount, magic, puredamage, source, fromSoulLink));
+			return 0;
+		}
+		if (Abilities.hasBuff (buffs, Spells.intimidate) && NetworkCtrl.range(1,101) < Abilities.getBuff(buffs, Spells.intimidate).val) {
 			print ("miss");
 			return base.takeDamage(0, magic, puredamage, source, fromSoulLink);
 		}
 		return base.takeDamage(amount, magic, puredamage, source, fromSoulLink);
 		
+	}
+	
+	IEnumerator awaitRoll(int amount, bool magic, bool puredamage, Entity source, bool fromSoulLink) {
+		while (NetworkCtrl.me.rolls.Count == 0) yield return null;
+		takeDamage(amount, magic, puredamage, source, fromSoulLink);
 	}
 	
 	//--------------------CAST---------------------------------
@@ -168,7 +178,7 @@ public class Marauder : Unit {
 				
 				int oopdamage = Abilities.spellDamage(Spells.strike, spellLevels[2], this);
 				// Strike deals a random amount from 0 to full damage, inclusive.
-				int ouch = UnityEngine.Random.Range (0, oopdamage + 1);
+				int ouch = NetworkCtrl.range (0, oopdamage + 1);
 				maraudUnit2.takeDamage(ouch, true, false, this);
 				
 				// A kill raises both current and maximum health by 3 per spell level.
