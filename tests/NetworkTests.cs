@@ -140,16 +140,36 @@ public class NetworkTests {
 		}
 	}
 
+	/// <summary>The names of the tiles next to that position, the nearest to the other position first if one is given.</summary>
+	static List<string> Around(Game g, string at, string from = null) {
+		return Regex.Matches(g.Do("objects Hex(Clone)"), @"^(Hex\(Clone\)#\d+) (\(.*\))", RegexOptions.Multiline)
+			.Where(m => Math.Abs(Distance2(m.Groups[2].Value, at) - 4) < 0.5f).OrderBy(m => from == null ? 0 : Distance2(m.Groups[2].Value, from))
+			.Select(m => m.Groups[1].Value).ToList();
+	}
+	/// <summary>A public field of the object of that name, as inspect shows it.</summary>
+	static string Field(Game g, string name, string field) {
+		return Regex.Match(g.Do("inspect " + name), "^ +" + field + " = (.*)$", RegexOptions.Multiline).Groups[1].Value;
+	}
+
+	/// <summary>The first game hosts a small map, the second joins, and the host starts; both show the first day.</summary>
+	static void Start(Game a, Game b, string name) {
+		Host(a, name);
+		Join(b, name);
+		Until(a, "text \"Start\"", b);
+		a.Do("click settingsbtn", "click mapsize_down", "click back", "click startbtn");
+		Until(a, "label \"Day: 1\"", b);
+		Until(b, "label \"Day: 1\"", a);
+	}
+	static void EndTurn(Game a, Game b) {
+		a.Do("key Space");
+		Until(b, s => !s.Contains("Waiting for player"), a);
+	}
+
 	[Fact]
 	public void ATurnIsPlayedOnBothSidesOfOneMapAndThenHandedOver() {
 		string hosts = NewHosts();
 		using (Game a = new Game("Alice", hosts), b = new Game("Bob", hosts)) {
-			Host(a, "Turns");
-			Join(b, "Turns");
-			Until(a, "text \"Start\"", b);
-			a.Do("click settingsbtn", "click mapsize_down", "click back", "click startbtn");
-			Until(a, "label \"Day: 1\"", b);
-			Until(b, "label \"Day: 1\"", a);
+			Start(a, b, "Turns");
 			Assert.Equal(3 * 9 * 10 + 1, Objects(b, "Hex(Clone)").Count);
 			Assert.Equal(Objects(a, "Fortress Blue(Clone)").Concat(Objects(a, "Fortress Red(Clone)")),
 				Objects(b, "Fortress Blue(Clone)").Concat(Objects(b, "Fortress Red(Clone)")));
@@ -161,17 +181,15 @@ public class NetworkTests {
 			a.Do("press UnitsButtonUp", "wait 0.1", "press Worker", "wait 0.2");
 			string worker = Assert.Single(Objects(a, "Worker Blue(Clone)"));
 			Until(b, s => Objects(b, "Worker Blue(Clone)").Contains(worker), a);
-			foreach (Match tile in Regex.Matches(a.Do("objects Hex(Clone)"), @"^(Hex\(Clone\)#\d+) (\(.*\))", RegexOptions.Multiline)) {
-				if (Math.Abs(Distance2(tile.Groups[2].Value, worker) - 4) > 0.5f) continue;
-				a.Do("click Worker Blue(Clone)", "key M", "click " + tile.Groups[1].Value, "wait 2");
+			foreach (string tile in Around(a, worker)) {
+				a.Do("click Worker Blue(Clone)", "key M", "click " + tile, "wait 2");
 				if (Objects(a, "Worker Blue(Clone)")[0] != worker) break;
 			}
 			string moved = Objects(a, "Worker Blue(Clone)")[0];
 			Assert.NotEqual(worker, moved);
 			Until(b, s => Objects(b, "Worker Blue(Clone)").Contains(moved), a);
 
-			a.Do("key Space");
-			Until(b, s => !s.Contains("Waiting for player 1..."), a);
+			EndTurn(a, b);
 			b.Do("press UnitsButtonUp", "wait 0.1", "press Worker", "wait 0.2");
 			string other = Assert.Single(Objects(b, "Worker Red(Clone)"));
 			Until(a, s => Objects(a, "Worker Red(Clone)").Contains(other), b);
@@ -180,6 +198,42 @@ public class NetworkTests {
 
 			a.Dispose();
 			Until(b, "label \"Disconnected\"");
+		}
+	}
+
+	[Fact]
+	public void AWallAndAStrikeComeOutTheSameOnBothSides() {
+		string hosts = NewHosts();
+		using (Game a = new Game("Alice", hosts), b = new Game("Bob", hosts)) {
+			Start(a, b, "Walls");
+			string fortress = Objects(a, "Fortress Blue(Clone)")[0];
+			a.Do("key U", "press Siege Walls", "click " + Around(a, fortress)[0], "wait 1");
+			string wall = Assert.Single(Objects(a, "Siege Walls(Clone)"));
+			Until(b, s => Objects(b, "Siege Walls(Clone)").Contains(wall), a);
+			a.Do("press UnitsButtonUp", "wait 0.1", "press Marauder", "wait 0.5");
+			EndTurn(a, b);
+			b.Do("press UnitsButtonUp", "wait 0.1", "press Worker", "wait 0.5");
+			EndTurn(b, a);
+			Assert.Equal(Field(a, "Marauder Blue(Clone)", "entityID"), Field(b, "Marauder Blue(Clone)", "entityID"));
+
+			// The marauder walks up to the worker, a day at a time, until it stands beside it with action points left.
+			for (int day = 0; Math.Abs(Distance2(Objects(a, "Marauder Blue(Clone)")[0], Objects(a, "Worker Red(Clone)")[0]) - 4) > 0.5f
+					|| Field(a, "Marauder Blue(Clone)", "curAxnPoints") == "0"; day++) {
+				Assert.True(day < 5, "the marauder did not reach the worker");
+				string at = Objects(a, "Marauder Blue(Clone)")[0];
+				foreach (string tile in Around(a, Objects(a, "Worker Red(Clone)")[0], at)) {
+					a.Do("click Marauder Blue(Clone)", "key M", "click " + tile, "wait 3");
+					if (Objects(a, "Marauder Blue(Clone)")[0] != at) break;
+				}
+				EndTurn(a, b);
+				EndTurn(b, a);
+			}
+			string mana = Field(a, "Marauder Blue(Clone)", "curMana");
+			a.Do("click Marauder Blue(Clone)", "key S", "key E", "click Worker Red(Clone)", "wait 4");
+			b.Do("wait 4");
+			Assert.NotEqual(mana, Field(a, "Marauder Blue(Clone)", "curMana"));
+			Assert.Equal(Field(a, "Worker Red(Clone)", "curHealth"), Field(b, "Worker Red(Clone)", "curHealth"));
+			Assert.True(a.Errors + b.Errors == "", a.Errors + b.Errors);
 		}
 	}
 
