@@ -704,6 +704,11 @@ public class GameCtrl : MonoBehaviour {
 
 		GameProperties.nPlayers = br.ReadSByte();
 		GameProperties.mapsize = br.ReadInt16();
+		// Init sized the map, the selector's grids and the minimap from the setting; the save's size
+		// may differ.
+		yield return StartCoroutine(map.Init());
+		selector.Init();
+		minimap.Init();
 		GameProperties.fog = br.ReadBoolean();
 		GameProperties.terrainFactor = br.ReadSingle();
 		GameProperties.seed = br.ReadInt32();

@@ -90,8 +90,9 @@ public class SaveTests {
 		string before = Describe(g);
 		SaveAs("played");
 
+		// A Medium game loads with the Settings page on Small.
 		Player.Start("MainMenu");
-		Play.Do("wait 0.1", "click load", "wait 0.1", "click played");
+		Play.Do("wait 0.1", "click settings", "click mapsize_down", "click back", "click load", "wait 0.1", "click played");
 		GameCtrl old = g;
 		for (int i = 0; i < 900 && ((g = GameCtrl.me) == old || g.loading); i++) Player.Execute("wait 0.1");
 		Assert.False(g == old || g.loading, "the save did not load");
