@@ -211,7 +211,7 @@ public class UnitCtrl : MonoBehaviour {
 		}
 		
 		// select pattern for unit
-		selected.attack(p.index(GameCtrl.me.selector.occupied), false);
+		selected.attack(e, false);
 	}
 	
 	// directly sets position of unit

@@ -158,6 +158,16 @@ public class UnitTests {
 		Assert.False(g.selector.isOccupied(foe.p));
 		Assert.Equal(65 + 10, u.curXp);
 		Assert.Equal(1, u.curAxnPoints);
+		// Attack (A) on an enemy wall on the unit's own edge.
+		Fortress f = g.str.fortress[1];
+		Point q = Point.HexSurrounding(f.p, 2).First(p => p.Distance(f.p) == 2 && !g.selector.isOccupied(p) && g.map.TileCost(p, null) == 1);
+		Point d = MapCtrl.D.First(x => (q + x).Distance(f.p) == 1);
+		Assert.True(f.BuildWall(q, d, FortressUpgrades.siegeWalls));
+		SiegeWalls w = g.selector.getWall(q, d);
+		Unit v = Make(g, UnitClass.Conscript, 0, q);
+		v.setVisible();
+		Play.Do("click " + Id(v), "key A", "click " + Id(w), "wait 4");
+		Assert.True(w.curHealth < w.health);
 	}
 
 	[Fact]
