@@ -651,7 +651,7 @@ public class Unit : Entity {
 			armor += 50;
 			break;
 			case 5:
-			this.changeSight(sight+=4, false);
+			this.changeSight(sight+4, false);
 			break;
 			case 6:
 			spellLevels[0]++;

@@ -253,6 +253,8 @@ public class UnitTests {
 		Assert.Equal(damage + 3, u.attackDamage);
 		Assert.Equal(2, u.spellLevels[1]);
 		Assert.Contains("button \"Spec Points: 1\"", Play.Do("screen"));
+		u.spendBP(5);
+		Assert.All(Point.HexSurrounding(u.p, u.sight / 10).Where(p => p.Length() < GameProperties.mapsize), p => Assert.True(g.map.isIlluminated(p, 0)));
 	}
 
 	[Fact]
