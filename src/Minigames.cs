@@ -91,7 +91,9 @@ public class Minigames:MonoBehaviour {
       } else if (Input.GetKeyDown(KeyCode.UpArrow) || Input.GetKeyDown(KeyCode.RightArrow) ||
              Input.GetKeyDown(KeyCode.DownArrow) || Input.GetKeyDown(KeyCode.LeftArrow))
         val = Mathf.Max(val - (spelllevel + val2) / 2, 0);
+    }
 
+    if (state == "maraud" && started && running) {
       // After five seconds of play the gold is moved once and sent to the other clients as two
       // mirrored changes.
       if (Time.time - waitTime >= 5) {

@@ -251,8 +251,9 @@ public class AbilityTests {
 		// Each hit steals (level + action points) / 2 = 2.5 gold, and a miss loses as much.
 		Assert.Contains("Gold stolen: 25", Play.Do("screen"));
 		Assert.Contains("Gold stolen: 22", Play.Do("key " + (keys[9] == "UpArrow" ? "DownArrow" : "UpArrow"), "screen"));
+		foreach (string k in keys.Skip(9)) Play.Do("key " + k);
 		Play.Do("wait 5");
-		Assert.Equal(new[] { gold[0] + 22, gold[1] - 22 }, g.gold);
+		Assert.Equal(new[] { gold[0] + 72, gold[1] - 72 }, g.gold);
 		Play.Do("wait 3");
 		Assert.True(g.minigames.state == "none" && !g.cam.freezeCamera);
 	}
