@@ -34,6 +34,7 @@ public class MainMenuScript : MonoBehaviour {
 	/// </summary>
 	public void goTo(int page) {
 		foreach (Transform child in transform) {
+			if (!char.IsDigit(child.name[0])) continue;
 			bool current = child.name.StartsWith(page + "_");
 			child.gameObject.SetActive(current);
 			HostGameMenu host = child.GetComponent<HostGameMenu>();

@@ -22,6 +22,7 @@ public class MenuTests {
 			Assert.DoesNotContain("Single Player", shown);
 			Assert.Contains("text \"Single Player\"", Play.Do("click back", "screen"));
 		}
+		Assert.True(MainMenuScript.me.cam.gameObject.activeInHierarchy);
 	}
 
 	[Fact]
