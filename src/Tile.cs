@@ -353,6 +353,13 @@ public class Tile : MonoBehaviour {
 				if (b.player != GameCtrl.me.activePlayer)
 					Entity.setVisible(r.transform, false);
 			}
+			// Nor is the farm model that BuildFarm makes.
+			if (b.spell == Spells.farm) {
+				GameObject r = (GameObject) Instantiate(Resources.Load("Models/Structures/Farm"), MapCtrl.HexPosition((Vector2)p), Quaternion.Euler(-90, 0, 0));
+				r.transform.name = "farm";
+				r.transform.localScale *= 0.7f;
+				r.transform.parent = transform;
+			}
 		}
 	}
 }

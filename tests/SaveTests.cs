@@ -24,7 +24,7 @@ public class SaveTests {
 		}
 		foreach (Point p in Point.HexLoop()) {
 			Tile t = p.index(g.map.tilearray);
-			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + Describe(t.buffs) + "\n");
+			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + Describe(t.buffs) + (t.transform.Find("farm") != null ? " farm" : "") + "\n");
 		}
 		return s.ToString();
 	}
@@ -85,6 +85,7 @@ public class SaveTests {
 		Assert.True(f.Upgrade(FortressUpgrades.citadel));
 		Assert.Contains(MapCtrl.D, d => f.BuildWall(f.p + d, d, FortressUpgrades.siegeWalls));
 		Assert.True(g.str.CreateStructure(StructureType.Monument, 0, Point.HexSurrounding(r.p, 2).First(q => free(q))));
+		Assert.True(g.str.BuildFarm(0, Point.HexSurrounding(f.p, 2).First(q => free(q))));
 		int rangerID = r.entityID, warlockID = wl.entityID, enemyID = g.units.units.OfType<Conscript>().Single().entityID;
 		Play.Do("wait 3");
 		string before = Describe(g);
