@@ -24,7 +24,7 @@ public class SaveTests {
 		}
 		foreach (Point p in Point.HexLoop()) {
 			Tile t = p.index(g.map.tilearray);
-			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + Describe(t.buffs) + "\n");
+			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + Describe(t.buffs) + (t.transform.Find("farm") != null ? " farm" : "") + "\n");
 		}
 		return s.ToString();
 	}
@@ -85,13 +85,15 @@ public class SaveTests {
 		Assert.True(f.Upgrade(FortressUpgrades.citadel));
 		Assert.Contains(MapCtrl.D, d => f.BuildWall(f.p + d, d, FortressUpgrades.siegeWalls));
 		Assert.True(g.str.CreateStructure(StructureType.Monument, 0, Point.HexSurrounding(r.p, 2).First(q => free(q))));
+		Assert.True(g.str.BuildFarm(0, Point.HexSurrounding(f.p, 2).First(q => free(q))));
 		int rangerID = r.entityID, warlockID = wl.entityID, enemyID = g.units.units.OfType<Conscript>().Single().entityID;
 		Play.Do("wait 3");
 		string before = Describe(g);
 		SaveAs("played");
 
+		// A Medium game loads with the Settings page on Small.
 		Player.Start("MainMenu");
-		Play.Do("wait 0.1", "click load", "wait 0.1", "click played");
+		Play.Do("wait 0.1", "click settings", "click mapsize_down", "click back", "click load", "wait 0.1", "click played");
 		GameCtrl old = g;
 		for (int i = 0; i < 900 && ((g = GameCtrl.me) == old || g.loading); i++) Player.Execute("wait 0.1");
 		Assert.False(g == old || g.loading, "the save did not load");
