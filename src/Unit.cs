@@ -542,6 +542,9 @@ public class Unit : Entity {
 	public void StartTurn() {
 		updateIllusColor();
 		if(GameCtrl.me.currentPlayer == player) {
+			curMana += manaRegen;
+			// Mana regeneration never goes above maximum mana.
+			if(curMana > mana) curMana = mana;
             // AI units resume their stored route elsewhere. Human units continue toward goal at
             // the start of the turn.
             if (!GameProperties.isAi[player])
@@ -550,9 +553,6 @@ public class Unit : Entity {
                 PlanMyRoute(true);
                 resetMovement(false);
             }
-			curMana += manaRegen;
-			// Mana regeneration never goes above maximum mana.
-			if(curMana > mana) curMana = mana;
 			Abilities.applyBuffs(this);
 		}
 	}

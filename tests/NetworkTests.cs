@@ -225,8 +225,15 @@ public class NetworkTests {
 					a.Do("click Marauder Blue(Clone)", "key M", "click " + tile, "wait 3");
 					if (Objects(a, "Marauder Blue(Clone)")[0] != at) break;
 				}
+				// Ordered once to a tile one step beyond its action points, it takes that step at the next turn's start
+				// and hands on the mana regenerated there.
+				if (day == 0) a.Do("click Marauder Blue(Clone)", "key M",
+					"click " + Around(a, Objects(a, "Marauder Blue(Clone)")[0], Objects(a, "Worker Red(Clone)")[0])[0], "wait 1");
 				EndTurn(a, b);
 				EndTurn(b, a);
+				a.Do("wait 3");
+				b.Do("wait 3");
+				Assert.Equal(Field(a, "Marauder Blue(Clone)", "curMana"), Field(b, "Marauder Blue(Clone)", "curMana"));
 			}
 			string mana = Field(a, "Marauder Blue(Clone)", "curMana");
 			a.Do("click Marauder Blue(Clone)", "key S", "key E", "click Worker Red(Clone)", "wait 4");
