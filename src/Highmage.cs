@@ -94,6 +94,10 @@ public class Highmage : Unit {
 			// sets on fire
 			case (Spells.setAblaze):
 				int amount = (int)(costMult * Abilities.spellCost (Spells.setAblaze, spellLevels[1], this));
+				if (spellCD[1] > 0) {
+					GameCtrl.me.msg.addMessage ("That ability is on cooldown.");
+					return false;
+				}
 				
 				if (curMana < amount) {
 					GameCtrl.me.msg.addMessage ("Not enough mana.");

@@ -180,6 +180,8 @@ public class AbilityTests {
 		Cast(hm, 1, foe);
 		Assert.Equal(35, T(1, 0).buffs.getBuff(Spells.setAblaze).val);
 		Assert.True(T(1, 0).transform.Find("setAblazePF/fire").particleEmitter.emit);
+		Assert.Contains("That ability is on cooldown.", Cast(hm, 1, T(-1, 0)));
+		hm.spellCD[1] = 0;
 		Assert.Contains("Unable to target this location.", Cast(hm, 1, T(1, 0)));
 		Cast(hm, 2, foe);
 		Illusion il = g.units.units.OfType<Illusion>().Single();
