@@ -108,11 +108,14 @@ public class Paladin : Unit {
 				}
                 break;
             }
-            // Sanctify checks no cooldown before casting, unlike the other abilities, though it
-            // still sets one in slot 2.
+            // Sanctify checks its cooldown in slot 2 before casting, as the other abilities do.
             case Spells.sanctify: {
 
                 int cost = (int)(mod * Abilities.spellCost(Spells.sanctify, spellLevels[2], this));
+				if (spellCD[2] > 0) {
+					GameCtrl.me.msg.addMessage("That ability is on cooldown.");
+					return false;
+				}
 				if (curMana < cost) {
 					GameCtrl.me.msg.addMessage("Not enough mana.");
 					return false;
@@ -143,6 +146,10 @@ public class Paladin : Unit {
             }
             //Silence a target
             case Spells.vowOfSilence: {
+				if (spellCD[3] > 0) {
+					GameCtrl.me.msg.addMessage("That ability is on cooldown.");
+					return false;
+				}
                 Unit u = (Unit) target;
 				if (u.player == player) {
 					GameCtrl.me.msg.addMessage("Cannot silence your own units.");

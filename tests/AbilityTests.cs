@@ -119,9 +119,12 @@ public class AbilityTests {
 		Assert.Contains("That ability is on cooldown.", Cast(pa, 1, ally));
 		Cast(pa, 3, foe);
 		Assert.Equal(1, foe.buffs.getBuff(Spells.vowOfSilence).duration);
+		Assert.Contains("That ability is on cooldown.", Cast(pa, 3, foe));
 		Cast(pa, 2, T(-1, 0), 5);
 		Assert.Equal(3, T(-1, 0).buffs.getBuff(Spells.sanctify).duration);
 		Assert.Equal(new[] { 60, 0 }, new[] { pa.curMana, pa.curAxnPoints });
+		pa.curAxnPoints = 1;
+		Assert.Contains("That ability is on cooldown.", Cast(pa, 2, T(-1, 1)));
 		EndTurn();
 		Assert.Contains("This unit is silenced.", Cast(foe, 0, T(2, -1)));
 		Assert.False(T(2, -1).buffs.hasBuff(Spells.setTrap));
