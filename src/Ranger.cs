@@ -88,6 +88,10 @@ public class Ranger : Unit {
 			case Spells.poisonShot: {
 
                 int cost = (int)(mod * Abilities.spellCost(Spells.poisonShot, spellLevels[1], this));
+				if (spellCD[1] > 0) {
+					GameCtrl.me.msg.addMessage("That ability is on cooldown.");
+					return false;
+				}
 				if (curMana < cost) {
 					GameCtrl.me.msg.addMessage("Not enough mana.");
 					return false;
@@ -107,7 +111,7 @@ public class Ranger : Unit {
 				
 				curMana -= cost;
 				// Poison shot sets its cooldown inside the coroutine once the arrow lands, not at
-				// cast time, and it is never checked here.
+				// cast time.
 				curAxnPoints--;
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {

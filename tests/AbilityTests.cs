@@ -54,6 +54,7 @@ public class AbilityTests {
 		Assert.Contains("Cannot attack your own units.", Cast(r, 1, ally));
 		Cast(r, 1, foe);
 		Assert.Equal(15, foe.buffs.getBuff(Spells.poisonShot).val);
+		Assert.Contains("That ability is on cooldown.", Cast(r, 1, foe));
 		Cast(r, 2, foe);
 		Assert.Equal(139, foe.curHealth);
 		Cast(r, 3, ally);
