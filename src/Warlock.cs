@@ -190,6 +190,10 @@ public class Warlock : Unit {
 			
 		case (Spells.curse):
 			cost = (int)(curseCost * Abilities.spellCost(Spells.curse, spellLevels[2], this));
+			if (spellCD[2] > 0) {
+				GameCtrl.me.msg.addMessage("That ability is on cooldown.");
+				return false;
+			}
 			
 			if (curMana < cost) {
 				GameCtrl.me.msg.addMessage("Not enough mana.");

@@ -138,6 +138,7 @@ public class AbilityTests {
 		Cast(wl, 2, foe);
 		Buff curse = foe.buffs.getBuff(Spells.curse);
 		Assert.True(curse.val == 0.3f && curse.duration == 2);
+		Assert.Contains("That ability is on cooldown.", Cast(wl, 2, foe));
 		Cast(wl, 1, foe);
 		Assert.True(wl.buffs.getBuff(Spells.soulLink).linkedTo == foe && foe.buffs.getBuff(Spells.soulLink).linkedTo == wl);
 		Play.Do("key A", Click(foe), "wait 3");
