@@ -225,7 +225,7 @@ public class Marauder : Unit {
 					frenzyBuff.caster = this;
 					frenzyBuff.duration = 0;
 					frenzyBuff.spell = Spells.frenzy;
-					frenzyBuff.spellLevel = spellLevels[0];
+					frenzyBuff.spellLevel = spellLevels[3];
 					frenzyBuff.val = 1;
 					buffs.Add(frenzyBuff);
 				} else {

@@ -251,7 +251,7 @@ public class Unit : Entity {
 	static float tCurve(float mt, out float prop) {
 		if(mt < walkCalib) {
 			prop = 1;
-			return mt*2/(1-walkCalib);
+			return mt*2/(1+walkCalib);
 		} else {
 			prop = (1-mt)/(1-walkCalib);
 			return 1 - (1-mt)*(1-mt)/((1-walkCalib)*(1+walkCalib));
