@@ -129,7 +129,7 @@ public class Bloodmage : Unit {
     
     private IEnumerator CastBloodBoilCoroutine(Unit unit) {
         animation.CrossFade("WizardBuffSpellB");
-        yield return new WaitForSeconds(animation.clip.length - 0.5f);
+        yield return new WaitForSeconds(animation["WizardBuffSpellB"].length - 0.5f);
 
         GameObject bloodBoilSpell = (GameObject)Instantiate(Resources.Load("Spell Effects/BloodBoilSpell")); //fx
         bloodBoilSpell.name = "BloodBoilParticles";

@@ -302,8 +302,7 @@ public class Champion : Unit {
 	IEnumerator CastShieldSlamCoroutine(Unit unit, int damage) {
 		
 		animation.CrossFade("SwordShieldBlockMidFront");
-		// This waits on the default clip's length, not the slam clip's length.
-		yield return new WaitForSeconds(animation.clip.length-0.5f);
+		yield return new WaitForSeconds(animation["SwordShieldBlockMidFront"].clip.length-0.5f);
 		unit.takeDamage(damage, true, false, this);
 		animation.CrossFade (EntityStats.animIdle(classID));
 	}

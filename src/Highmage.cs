@@ -238,7 +238,7 @@ public class Highmage : Unit {
 		animation["Light_Spell"].wrapMode = WrapMode.ClampForever;
 		animation.CrossFade("Light_Spell");
 		
-		yield return new WaitForSeconds(animation.clip.length-0.5f);
+		yield return new WaitForSeconds(animation["Light_Spell"].clip.length-0.5f);
 		animation.CrossFade(EntityStats.animIdle(classID),0.5f);
 	}
 	

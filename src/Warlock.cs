@@ -294,7 +294,7 @@ public class Warlock : Unit {
 		animation.CrossFade("WizardSpellCastA");
 		// The link buffs are applied one second before the cast clip ends. Until then the link is
 		// not in effect, even though mana and AP were already charged.
-		yield return new WaitForSeconds( animation.clip.length - 1f );
+		yield return new WaitForSeconds( animation["WizardSpellCastA"].length - 1f );
 		
 		// add link buffs
 		Buff warlockSL = new Buff();
