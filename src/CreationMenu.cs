@@ -108,9 +108,9 @@ public class CreationMenu : MonoBehaviour
 			GUI.color = Color.black;
 			GUI.DrawTexture(new Rect(66,yRel+30*num-2,205,2),whitepixel);
 			GUI.color = Color.white;
-			// The array is sized on the first frame after a menu opens; a later longer list would
-			// run past its end.
-			if(hovtext==null) hovtext = new HoverText[num];
+			// The array is sized on the first frame after a menu opens, and again when the row
+			// count changes while it is open.
+			if(hovtext==null || hovtext.Length!=num) hovtext = new HoverText[num];
 			//There is some spaghetti code here to resolve units and upgrades
 			if(StructureCreationIsOpen) {
 				int c=0;

@@ -175,6 +175,15 @@ public class StructureTests : IDisposable {
 	}
 
 	[Fact]
+	public void TheUpgradeMenuTakesAFarmThatBecomesEligibleWhileItIsOpen() {
+		Fortress f = Start().str.fortress[0];
+		foreach (Point d in MapCtrl.D) (f.p + d).index(g.map.tilearray).buffs.Add(new Buff { spell = Spells.farm, player = 0 });
+		Assert.DoesNotContain("label \"Farm\"", Screen("key U"));
+		foreach (Point d in MapCtrl.D) (f.p + d).index(g.map.tilearray).buffs.removeBuff(Spells.farm);
+		Assert.Contains("label \"Farm\"", Screen());
+	}
+
+	[Fact]
 	public void AWorkerCapturesANeutralMineWhichPaysEachTurn() {
 		Fortress f = Start().str.fortress[0];
 		Mine m = null;
