@@ -65,7 +65,7 @@ public class CycleLogos : MonoBehaviour {
             logos[index].enabled = false;
             index++;
             //if we've reached the end, load the main menu
-            if (index < times.Length) {
+            if (index < logos.Length) {
                 logos[index].enabled = true;
             } else {
                 begin();

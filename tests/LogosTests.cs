@@ -19,4 +19,15 @@ public class LogosTests {
 		Assert.Equal("MainMenu", Application.loadedLevelName);
 		Assert.Null(GameObject.Find("Logos"));
 	}
+
+	[Fact]
+	public void ALogoWithoutATimeIsShownForTwoSeconds() {
+		Play.Start("Logos");
+		GameObject.Find("Logos").GetComponent<CycleLogos>().times = new float[] { 4 };
+		Assert.Contains("guitexture Logo1", Play.Do("key Space", "screen"));
+		Play.Do("wait 1.5");
+		Assert.Equal("Logos", Application.loadedLevelName);
+		Play.Do("wait 1");
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+	}
 }
