@@ -25,9 +25,10 @@ public class HostGameMenu : MonoBehaviour {
         nameDisplay.SetSelected(false);
     }
     public void ServerButton(){
-        // The port text holds only digits, but the conversion still throws on empty text or a
-        // value too large for an int.
-        int port=Convert.ToInt32(portDisplay.text);
+        // The port text holds only digits; empty text or a value too large for an int starts no
+        // server and leaves the page open.
+        int port;
+        if(!int.TryParse(portDisplay.text, out port)) return;
         NetworkCtrl.create().init(true,port,nameDisplay.text);
         GameProperties.playernames[0]=GameProperties.username;
 		MainMenuScript.me.goTo(10);

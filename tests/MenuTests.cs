@@ -52,6 +52,23 @@ public class MenuTests {
 	}
 
 	[Fact]
+	public void HostWithoutAReadablePortStaysOnThePage() {
+		Menu();
+		TextWriter stderr = System.Console.Error;
+		StringWriter errors = new StringWriter();
+		System.Console.SetError(errors);
+		try {
+			Play.Do("click host", "click editport", "key Backspace", "key Backspace", "key Backspace", "key Backspace", "key Backspace", "key Return", "click server");
+			Play.Do("click editport", "type 99999999999", "key Return", "click server");
+		} finally {
+			System.Console.SetError(stderr);
+		}
+		Assert.Equal("", errors.ToString());
+		Assert.Contains("text \"Host\" server", Play.Do("wait 0.1", "screen"));
+		Assert.False(Network.isServer);
+	}
+
+	[Fact]
 	public void TheLoadPageListsOneEntryForEachSave() {
 		Menu();
 		Assert.Single(Regex.Matches(Play.Do("click load", "objects"), @"^\S+#\d+ \(", RegexOptions.Multiline));
