@@ -440,7 +440,7 @@ public class PauseGUI : MonoBehaviour {
 				GameCtrl.me.selector.mode = SelectionMode.NONE;
 			} else if( menuOpen ) {
 				resetT();
-				menuOpen = false;
+				menuOpen = saving = pauseOptionsMenuOpen = false;
 				exitCallback = delegate() { GameCtrl.me.paused = menuOpen = false; };
 			} else {
 				resetT();

@@ -67,6 +67,16 @@ public class PauseTests {
 		Assert.Equal("Mute", After(second, "Voice Volume"));
 	}
 
+	[Fact]
+	public void EscapeFromOptionsClosesTheMenuAndTheNextPauseOpensTheRoot() {
+		GameCtrl game = Play.LocalGame(true);
+		Play.Do("key Escape", "wait 1", "press Options", "wait 1.5", "key Escape", "wait 2");
+		Assert.False(game.paused);
+		string shown = Play.Do("key Escape", "wait 1.5", "screen");
+		Assert.Contains("label \"Main Menu\"", shown);
+		Assert.DoesNotContain("Mouse Sensitivity", shown);
+	}
+
 	static string[] Concat(string[] a, params string[] b) {
 		return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(a, b));
 	}
