@@ -312,8 +312,9 @@ public class UnitGUI : MonoBehaviour {
         // DRAW CONTROLS BOX
         for (int i = 0; i < 5; i++) {
             GUI.color = GameCtrl.me.getCurColor();
-            // A disabled button is drawn greyed as a bare texture, so it cannot be clicked.
-            if (disabled(u, i) != null) {
+            // A disabled button, or any button while no unit is selected, is drawn greyed as a bare
+            // texture, so it cannot be clicked.
+            if (u == null || disabled(u, i) != null) {
                 GUI.color = GameProperties.uiNull;
                 GUI.DrawTexture(new Rect(xpos[i], height - ypos[i], 40, 40), buttons[i].normal.background);
             } else if (GUI.Button(new Rect(xpos[i], height - ypos[i], 40, 40), string.Empty, buttons[i])) {

@@ -91,6 +91,15 @@ public class UnitTests {
 	}
 
 	[Fact]
+	public void TheFrameOpenWithNoUnitSelectedDrawsItsButtonsGreyed() {
+		GameCtrl g = Game(false);
+		g.unitGUI.OpenUnitFrame();
+		string frame = Play.Do("wait 0.1", "screen");
+		Assert.Contains("texture \"MoveButtonUp\"", frame);
+		Assert.Contains("texture \"AbilityButtonUp\"", frame);
+	}
+
+	[Fact]
 	public void MoveWalksThePathStepByStepAndLiftsTheFog() {
 		GameCtrl g = Game(false);
 		Play.Do("key Alpha1", "wait 0.1");
