@@ -88,7 +88,7 @@ public class FortressGUI :MonoBehaviour
 	{
 		// The keyboard shortcuts repeat the button checks but show a message instead of greying
 		// out the buttons.
-		if(GameCtrl.me.splashup) return;
+		if(GameCtrl.me.splashup || GameCtrl.me.loading || GameCtrl.me.str.fortress==null) return;
         if(Input.GetButtonDown("Upgrade")) {
 			if(GameCtrl.me.str.fortress[GameCtrl.me.activePlayer].upgradedToday) {
 				GameCtrl.me.msg.addMessage("You have already upgraded the fortress today.");

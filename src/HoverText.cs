@@ -46,9 +46,10 @@ public class HoverText {
       // Positions are fixed pixel offsets from the bottom of the screen, laid out for the 512x256
       // background texture.
       GUI.Label(new Rect(0, Screen.height - 379, 512, 256), string.Empty, hoverStyle);    
+      // The shared style's font size is changed per label, so the title's 24 is set again each
+      // frame.
+      nameStyle.fontSize = 24;
       GUI.Label(new Rect(87, Screen.height - 465, 512, 256), Abilities.name(spell) + " [" + caster.spellLevels[abilityID] + "]", nameStyle);
-      // The shared style's font size is changed per label and never reset to 24, so the title uses
-      // 20 from the second frame on.
       nameStyle.fontSize = 14;      
       GUI.Label(new Rect(87, Screen.height - 415, 512, 256), Abilities.info(spell, lvl, caster), nameStyle);
       nameStyle.fontSize = 20;

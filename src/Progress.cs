@@ -59,8 +59,8 @@ public class Progress : MonoBehaviour {
             y = Mathf.RoundToInt( pos.y ),// Top left corner, y
             w = Mathf.RoundToInt( size.x ), // Total width
             h = Mathf.RoundToInt( size.y ), // Total height
-            floorLim = Mathf.RoundToInt( Mathf.Min( barGoalValue, barValue ) * w ), // Width of default colored (non-splashed) section
-            fullLim = Mathf.RoundToInt( (splash?Mathf.Max( barGoalValue, barValue ):barValue) * w ); // Width of splashed + default colored sections
+            floorLim = Mathf.RoundToInt( Mathf.Min( barGoalValue, barValue ) * (w - 2 * padding) ), // Width of default colored (non-splashed) section
+            fullLim = Mathf.RoundToInt( (splash?Mathf.Max( barGoalValue, barValue ):barValue) * (w - 2 * padding) ); // Width of splashed + default colored sections
 
         // Instead of drawing like an enclosure around the bar we draw behind it
         if ( backgroundStyle == 2 )

@@ -37,7 +37,7 @@ public class TextField : MonoBehaviour {
                 }else if (c == '\n') // enter key?
                 {
                     // Enter ends editing; any keys after it in the same frame are dropped.
-                    selected=null;
+                    SetSelected(false);
                     break;
                 }
                 else
