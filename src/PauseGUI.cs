@@ -17,6 +17,7 @@ public class PauseGUI : MonoBehaviour {
     /// shown and values at or below 0 mean hidden.
     /// </summary>
     float menuOpenT, rootOpenT, optionsOpenT, savingOpenT;
+    float timersTime = -1;
 
     string saveName = "Save title", lastSaveName;
     bool saveExists;
@@ -95,27 +96,31 @@ public class PauseGUI : MonoBehaviour {
         } else if( GameCtrl.me.paused ) {
 
             bool openRoot = menuOpen && !pauseOptionsMenuOpen && !saving;    
+			// OnGUI runs several times a frame (layout, repaint, each input event), so the timers
+			// advance only on the frame's first pass.
+			float dt = Time.time != timersTime ? Time.deltaTime : 0;
+			timersTime = Time.time;
 
             if ( openRoot ) {
-				rootOpenT += Time.deltaTime;
+				rootOpenT += dt;
 			} else {
-				rootOpenT -= Time.deltaTime;
+				rootOpenT -= dt;
 			}
 			if ( pauseOptionsMenuOpen ) {
-				optionsOpenT += Time.deltaTime;
+				optionsOpenT += dt;
 			} else {
-				optionsOpenT -= Time.deltaTime;
+				optionsOpenT -= dt;
 			}
 			if ( saving ) {
-				savingOpenT += Time.deltaTime;
+				savingOpenT += dt;
 			} else {
-				savingOpenT -= Time.deltaTime;
+				savingOpenT -= dt;
 			}
 
 			if( menuOpen ) {
-				menuOpenT += Time.deltaTime;
+				menuOpenT += dt;
 			} else {
-				menuOpenT -= Time.deltaTime;
+				menuOpenT -= dt;
 			}
 
 			// The menu has finished fading out, so the pending action runs; it fires on every
