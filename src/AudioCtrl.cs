@@ -77,8 +77,8 @@ public class AudioCtrl : MonoBehaviour {
             // A failed load leaves the slot null and it is never retried.
             if (www.error == null) {
                 songs[index] = www.GetAudioClip(false, false, AudioType.OGGVORBIS);
-                www.Dispose();
             }
+            www.Dispose();
         }
     }
     
