@@ -235,7 +235,7 @@ public class Entity : MonoBehaviour {
 		curHealth = br.ReadInt32();
 		health = br.ReadInt32();
 		armor = br.ReadInt32();
-		sight = br.ReadInt32();
+		int savedSight = br.ReadInt32();
 		
 		int count = br.ReadInt32();
 		hitBy = new Dictionary<int, int>();
@@ -243,7 +243,8 @@ public class Entity : MonoBehaviour {
 			hitBy.Add(br.ReadInt32(), br.ReadInt32());
 		}
 		
-		changeSight(sight, false);
+		// Init lit the map with the class's sight; that light goes before the saved sight lights it.
+		changeSight(savedSight, false);
 	}
 	
 	/// <summary>

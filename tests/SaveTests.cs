@@ -24,7 +24,7 @@ public class SaveTests {
 		}
 		foreach (Point p in Point.HexLoop()) {
 			Tile t = p.index(g.map.tilearray);
-			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + Describe(t.buffs) + (t.transform.Find("farm") != null ? " farm" : "") + "\n");
+			s.Append(p + " " + t.terrain + " " + t.height + " " + string.Join(",", t.revealed) + " lit " + string.Join(",", t.illuminated.Select(n => n > 0)) + Describe(t.buffs) + (t.transform.Find("farm") != null ? " farm" : "") + "\n");
 		}
 		return s.ToString();
 	}
@@ -83,6 +83,9 @@ public class SaveTests {
 		next[2].index(g.map.tilearray).buffs[0].duration = -1; // a trap lasts until it springs
 		r.gainXP(100);
 		Assert.True(f.Upgrade(FortressUpgrades.citadel));
+		// The watch tower widens the fortress's sight by two hexes.
+		f.upgradedToday = false;
+		Assert.True(f.Upgrade(FortressUpgrades.greatWatchTower));
 		Assert.Contains(MapCtrl.D, d => f.BuildWall(f.p + d, d, FortressUpgrades.siegeWalls));
 		Assert.True(g.str.CreateStructure(StructureType.Monument, 0, Point.HexSurrounding(r.p, 2).First(q => free(q))));
 		Assert.True(g.str.BuildFarm(0, Point.HexSurrounding(f.p, 2).First(q => free(q))));
