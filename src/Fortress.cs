@@ -321,8 +321,9 @@ public class Fortress : Structure {
     
     public override void save(BinaryWriter bw, bool netTest) {
         base.save(bw, netTest);
-        // Written as a byte, so cooldowns must stay in 0..255. scryCD is not saved.
+        // Written as bytes, so cooldowns must stay in 0..255.
         bw.Write((byte)ballistaCD);
+        bw.Write((byte)scryCD);
         bw.Write(scryTarget != null);
         // The bool flag comes first so load and print know whether a point follows; all three must
         // keep the same field order.
@@ -331,6 +332,7 @@ public class Fortress : Structure {
     public override void load(BinaryReader br) {
         base.load(br);
         ballistaCD = br.ReadByte();
+        scryCD = br.ReadByte();
         if(br.ReadBoolean()) {
             scryTarget = br.ReadPoint();
             // Restores the reveal since illumination itself is not saved.
@@ -344,6 +346,7 @@ public class Fortress : Structure {
     public static new void print(BinaryReader br, ref string s) {
         Structure.print(br, ref s);
         s += ", ballistaCD="+br.ReadByte();
+        s += ", scryCD="+br.ReadByte();
         s += ", scryTarget="+(br.ReadBoolean() ? br.ReadPoint().ToString() : "null");
     }
 }

@@ -18,6 +18,7 @@ public class SaveTests {
 			SiegeWalls w = e as SiegeWalls;
 			s.Append(w != null ? " wall " + w.dir + (g.selector.getWall(w.p, w.dir) == w) : " on tile " + (e.p.index(g.selector.occupied) == e));
 			if (e is Structure) s.Append(" " + ((Structure)e).state);
+			if (e is Fortress) s.Append(" scry " + ((Fortress)e).scryCD);
 			Unit u = e as Unit;
 			if (u != null) s.Append(" mana " + u.curMana + "/" + u.mana + " level " + u.level + " ap " + u.curAxnPoints + Describe(u.buffs));
 			s.Append("\n");
@@ -83,9 +84,10 @@ public class SaveTests {
 		next[2].index(g.map.tilearray).buffs[0].duration = -1; // a trap lasts until it springs
 		r.gainXP(100);
 		Assert.True(f.Upgrade(FortressUpgrades.citadel));
-		// The watch tower widens the fortress's sight by two hexes.
+		// The watch tower widens the fortress's sight by two hexes, and its scry lights the enemy fortress.
 		f.upgradedToday = false;
 		Assert.True(f.Upgrade(FortressUpgrades.greatWatchTower));
+		Assert.True(f.cast(g.str.fortress[1].p.index(g.map.tilearray), Spells.scry));
 		Assert.Contains(MapCtrl.D, d => f.BuildWall(f.p + d, d, FortressUpgrades.siegeWalls));
 		Assert.True(g.str.CreateStructure(StructureType.Monument, 0, Point.HexSurrounding(r.p, 2).First(q => free(q))));
 		Assert.True(g.str.BuildFarm(0, Point.HexSurrounding(f.p, 2).First(q => free(q))));
