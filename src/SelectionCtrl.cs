@@ -508,6 +508,7 @@ public class SelectionCtrl : MonoBehaviour
 		GameCtrl.me.units.Select((Unit)null);
 		GameCtrl.me.str.Select(null);
 		GameCtrl.me.selectionIcon.switchTargetUnit(null);
+		selected = null;
 	}
 	void sendSelect()
 	{

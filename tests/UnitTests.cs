@@ -88,6 +88,10 @@ public class UnitTests {
 		Assert.Contains("texture \"MoveButtonUp\"", frame);
 		Assert.Contains("This is not your unit.", frame);
 		Assert.Equal(SelectionMode.NONE, g.selector.mode);
+		// The hand-over screen deselects; when both players last picked the champion, the first gets its frame back.
+		Play.Do("key Space", "key Return", "wait 1", "click " + Id(enemy), "key Space", "key Return", "wait 1");
+		Assert.Equal(0, g.activePlayer);
+		Assert.Contains("\"160 / 160\"", Play.Do("screen"));
 	}
 
 	[Fact]
