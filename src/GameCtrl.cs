@@ -715,7 +715,10 @@ public class GameCtrl : MonoBehaviour {
 		GameProperties.distributionType = br.ReadInt16();
 		enemyAi = new AICtrl[GameProperties.nPlayers];
 		GameProperties.isAi = new bool[GameProperties.nPlayers];
+		// Init sized walkRate for the player count then in effect; the save's count may differ.
+		walkRate = new float[GameProperties.nPlayers];
 		for (int i = 0; i < GameProperties.nPlayers; i++) {
+			walkRate[i] = 1.5f;
 			if ((GameProperties.isAi[i] = br.ReadBoolean())) {
 				GameObject reader = new GameObject("AICtrl");
 				reader.transform.parent = transform;
