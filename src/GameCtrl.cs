@@ -692,76 +692,78 @@ public class GameCtrl : MonoBehaviour {
 		FileStream fs = File.OpenRead(GameProperties.loadFile);
 		BinaryReader br = new BinaryReader(fs);
 
-		char[] c = new char[7];
-		br.Read(c, 0, 7);
-		// A wrong tag or version is only logged, and reading continues anyway.
-		if (new string(c) != "Kaodith") {
-			print("incorrect magic");
-		}
-		byte temp = br.ReadByte();
-		if (temp != version)
-			print("expected version " + version + ", found " + temp);
-
-		GameProperties.nPlayers = br.ReadSByte();
-		GameProperties.mapsize = br.ReadInt16();
-		// Init sized the map, the selector's grids and the minimap from the setting; the save's size
-		// may differ.
-		yield return StartCoroutine(map.Init());
-		selector.Init();
-		minimap.Init();
-		GameProperties.fog = br.ReadBoolean();
-		GameProperties.terrainFactor = br.ReadSingle();
-		GameProperties.seed = br.ReadInt32();
-		GameProperties.distributionType = br.ReadInt16();
-		enemyAi = new AICtrl[GameProperties.nPlayers];
-		GameProperties.isAi = new bool[GameProperties.nPlayers];
-		// Init sized walkRate for the player count then in effect; the save's count may differ.
-		walkRate = new float[GameProperties.nPlayers];
-		for (int i = 0; i < GameProperties.nPlayers; i++) {
-			walkRate[i] = 1.5f;
-			if ((GameProperties.isAi[i] = br.ReadBoolean())) {
-				GameObject reader = new GameObject("AICtrl");
-				reader.transform.parent = transform;
-				enemyAi[i] = reader.AddComponent<AICtrl>();
-				enemyAi[i].player = i;
-				walkRate[i] = 2f;
-				enemyAi[i].load(br);
+		try {
+			char[] c = new char[7];
+			br.Read(c, 0, 7);
+			// A wrong tag or version is only logged, and reading continues anyway.
+			if (new string(c) != "Kaodith") {
+				print("incorrect magic");
 			}
-			if (checkpoint())
-				yield return null;
-		}
+			byte temp = br.ReadByte();
+			if (temp != version)
+				print("expected version " + version + ", found " + temp);
 
-		// Loaded games are always local, whatever the save came from.
-		GameProperties.networked = false;
-		turn = br.ReadInt32();
-		currentPlayer = br.ReadSByte();
-		activePlayer = br.ReadSByte();
-		gold = new int[GameProperties.nPlayers];
-		for (int i = 0; i < GameProperties.nPlayers; i++) {
-			gold[i] = br.ReadInt32();
-		}
-		unitpops = new int[GameProperties.nPlayers];
-		for (int i = 0; i < GameProperties.nPlayers; i++) {
-			unitpops[i] = br.ReadInt32();
-		}
-		unitcaps = new int[GameProperties.nPlayers];
-		for (int i = 0; i < GameProperties.nPlayers; i++) {
-			unitcaps[i] = br.ReadInt32();
-		}
-		Entity._entityID = br.ReadInt32(); //this is where the id should be when loaded games
-		entities = new List<Entity>(Entity._entityID);
-		// The list is filled with nulls so the loaders below can assign entities by id.
-		for (int i = 0; i < Entity._entityID; i++) {
-			entities.Add(null);
-		}
+			GameProperties.nPlayers = br.ReadSByte();
+			GameProperties.mapsize = br.ReadInt16();
+			// Init sized the map, the selector's grids and the minimap from the setting; the save's size
+			// may differ.
+			yield return StartCoroutine(map.Init());
+			selector.Init();
+			minimap.Init();
+			GameProperties.fog = br.ReadBoolean();
+			GameProperties.terrainFactor = br.ReadSingle();
+			GameProperties.seed = br.ReadInt32();
+			GameProperties.distributionType = br.ReadInt16();
+			enemyAi = new AICtrl[GameProperties.nPlayers];
+			GameProperties.isAi = new bool[GameProperties.nPlayers];
+			// Init sized walkRate for the player count then in effect; the save's count may differ.
+			walkRate = new float[GameProperties.nPlayers];
+			for (int i = 0; i < GameProperties.nPlayers; i++) {
+				walkRate[i] = 1.5f;
+				if ((GameProperties.isAi[i] = br.ReadBoolean())) {
+					GameObject reader = new GameObject("AICtrl");
+					reader.transform.parent = transform;
+					enemyAi[i] = reader.AddComponent<AICtrl>();
+					enemyAi[i].player = i;
+					walkRate[i] = 2f;
+					enemyAi[i].load(br);
+				}
+				if (checkpoint())
+					yield return null;
+			}
 
-		yield return StartCoroutine(map.loadGame(br));
-		map.CreateTerrain();
-		yield return StartCoroutine(units.loadGame(br));
-		yield return StartCoroutine(str.loadGame(br));
-		Buff.resolveIDs();
+			// Loaded games are always local, whatever the save came from.
+			GameProperties.networked = false;
+			turn = br.ReadInt32();
+			currentPlayer = br.ReadSByte();
+			activePlayer = br.ReadSByte();
+			gold = new int[GameProperties.nPlayers];
+			for (int i = 0; i < GameProperties.nPlayers; i++) {
+				gold[i] = br.ReadInt32();
+			}
+			unitpops = new int[GameProperties.nPlayers];
+			for (int i = 0; i < GameProperties.nPlayers; i++) {
+				unitpops[i] = br.ReadInt32();
+			}
+			unitcaps = new int[GameProperties.nPlayers];
+			for (int i = 0; i < GameProperties.nPlayers; i++) {
+				unitcaps[i] = br.ReadInt32();
+			}
+			Entity._entityID = br.ReadInt32(); //this is where the id should be when loaded games
+			entities = new List<Entity>(Entity._entityID);
+			// The list is filled with nulls so the loaders below can assign entities by id.
+			for (int i = 0; i < Entity._entityID; i++) {
+				entities.Add(null);
+			}
 
-		br.Close();
+			yield return StartCoroutine(map.loadGame(br));
+			map.CreateTerrain();
+			yield return StartCoroutine(units.loadGame(br));
+			yield return StartCoroutine(str.loadGame(br));
+			Buff.resolveIDs();
+		} finally {
+			br.Close();
+		}
 	}
 
 	public static void testString(BinaryReader br, string s) {
