@@ -622,10 +622,10 @@ public class NetworkCtrl : MonoBehaviour {
 			b = new Buff();
 			b.spell = Spells.terramorph;
 			b.caster = GameCtrl.me.units.getUnit(caster);
+			t.buffs.Add(b);
 		}
 		b.val = height;
 		t.height += height;
-		t.buffs.Add(b);
 		t.recalculateTerrain();
 		foreach(Point p2 in Point.HexSurrounding(p, 1))
 		{

@@ -245,6 +245,16 @@ public class NetworkTests {
 	}
 
 	[Fact]
+	public void ATerramorphFromTheOtherSideIsTakenAsSent() {
+		GameCtrl g = Play.LocalGame(false);
+		NetworkCtrl net = new UnityEngine.GameObject("NetCtrl").AddComponent<NetworkCtrl>();
+		Unit hm = UnitTests.Make(g, UnitClass.Highmage, 0, g.map.findSpot(g.str.fortress[0].p, 0));
+		net.terramorph(0, 0, 0.1f, hm.entityID);
+		net.terramorph(0, 0, 0.2f, hm.entityID);
+		Assert.Single(UnitTests.T(g, new Point(0, 0)).buffs, b => b.spell == Spells.terramorph);
+	}
+
+	[Fact]
 	public void ChatMessagesShowOnBothSidesAndTheChatHides() {
 		string hosts = NewHosts();
 		using (Game a = new Game("Alice", hosts), b = new Game("Bob", hosts)) {
