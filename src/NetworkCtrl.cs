@@ -515,6 +515,8 @@ public class NetworkCtrl : MonoBehaviour {
 			Unit u = e as Unit;
 			u.curMana = mana;
 			u.mana = maxMana;
+			u.curAxnPoints = ap;
+			u.axnPoints = maxAP;
 			u.manaRegen = manaregen;
 			u.level = level;
 			u.xp = maxXp;

@@ -245,13 +245,16 @@ public class NetworkTests {
 	}
 
 	[Fact]
-	public void ATerramorphFromTheOtherSideIsTakenAsSent() {
+	public void ATerramorphAndASpentPointFromTheOtherSideAreTakenAsSent() {
 		GameCtrl g = Play.LocalGame(false);
 		NetworkCtrl net = new UnityEngine.GameObject("NetCtrl").AddComponent<NetworkCtrl>();
 		Unit hm = UnitTests.Make(g, UnitClass.Highmage, 0, g.map.findSpot(g.str.fortress[0].p, 0));
 		net.terramorph(0, 0, 0.1f, hm.entityID);
 		net.terramorph(0, 0, 0.2f, hm.entityID);
 		Assert.Single(UnitTests.T(g, new Point(0, 0)).buffs, b => b.spell == Spells.terramorph);
+		net.synchAllStats(hm.curHealth, hm.health, hm.curMana, hm.mana, 1, 4, hm.armor, hm.manaRegen, hm.sight, hm.level, hm.curXp, hm.xp, hm.bp,
+			hm.xpMultiplier, hm.attackDamage, 1, 1, 1, 1, 0, 0, 0, 0, hm.entityID);
+		Assert.Equal(new[] { 1, 4 }, new[] { hm.curAxnPoints, hm.axnPoints });
 	}
 
 	[Fact]
