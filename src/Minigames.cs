@@ -322,7 +322,7 @@ public class Minigames:MonoBehaviour {
     this.spelllevel = spelllevel;
     offset = Abilities.getBuff(tile.buffs, Spells.terramorph).val;
     state = "terramorph";
-    val = 0;
+    val = val2 = 0;
     resources = true;
   }
 

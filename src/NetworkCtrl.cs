@@ -735,7 +735,7 @@ public class NetworkCtrl : MonoBehaviour {
 		byte[] current = packEntity(e);
 		if(!EntityCompare(dat, current))
 		{
-			Debug.LogError("desync entity " + id + ": Player " + e.player + " " + e.GetType() + "\nMine:\n" + EntityToString(current) + "\nTheirs:\n" + EntityToString(dat));
+			Debug.LogError("desync entity " + id + ": " + (e == null ? "none here" : "Player " + e.player + " " + e.GetType()) + "\nMine:\n" + EntityToString(current) + "\nTheirs:\n" + EntityToString(dat));
 		}
 		if(!response)
 			networkView.RPC("recvPing", RPCMode.OthersBuffered, id, current, true);
