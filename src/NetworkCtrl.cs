@@ -515,6 +515,8 @@ public class NetworkCtrl : MonoBehaviour {
 			Unit u = e as Unit;
 			u.curMana = mana;
 			u.mana = maxMana;
+			u.curAxnPoints = ap;
+			u.axnPoints = maxAP;
 			u.manaRegen = manaregen;
 			u.level = level;
 			u.xp = maxXp;
@@ -622,10 +624,10 @@ public class NetworkCtrl : MonoBehaviour {
 			b = new Buff();
 			b.spell = Spells.terramorph;
 			b.caster = GameCtrl.me.units.getUnit(caster);
+			t.buffs.Add(b);
 		}
 		b.val = height;
 		t.height += height;
-		t.buffs.Add(b);
 		t.recalculateTerrain();
 		foreach(Point p2 in Point.HexSurrounding(p, 1))
 		{
@@ -733,7 +735,7 @@ public class NetworkCtrl : MonoBehaviour {
 		byte[] current = packEntity(e);
 		if(!EntityCompare(dat, current))
 		{
-			Debug.LogError("desync entity " + id + ": Player " + e.player + " " + e.GetType() + "\nMine:\n" + EntityToString(current) + "\nTheirs:\n" + EntityToString(dat));
+			Debug.LogError("desync entity " + id + ": " + (e == null ? "none here" : "Player " + e.player + " " + e.GetType()) + "\nMine:\n" + EntityToString(current) + "\nTheirs:\n" + EntityToString(dat));
 		}
 		if(!response)
 			networkView.RPC("recvPing", RPCMode.OthersBuffered, id, current, true);
