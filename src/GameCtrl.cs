@@ -57,7 +57,7 @@ public class GameCtrl : MonoBehaviour {
 	public GUIStyle font;
 	public Material pathMaterial;
 	private List<string> gamedata;
-	private byte version = 2;
+	private byte version = 3;
 
 	/// <summary>
 	/// Outside the game scene this can return null. If the game scene is running with a GUI object
