@@ -117,7 +117,7 @@ public class Bloodmage : Unit {
         yield return new WaitForSeconds(animation["WizardSpellCastB"].length - 0.5f);
         
         animation.CrossFade(EntityStats.animIdle(classID));
-        int damage = (int)Abilities.spellDamage(Spells.stealHealth, spellLevels[0], this);
+        int damage = Abilities.spellDamage(Spells.stealHealth, spellLevels[0], this);
         int realDamage = unit.takeDamage(damage, true, false, this, false);
         // Heals for a share of the damage actually dealt: 2/3 normally, 1/2 while defending, e.g.
         // 30 dealt heals 20 or 15.
@@ -157,7 +157,7 @@ public class Bloodmage : Unit {
         hemorrhageSpell.transform.position = unit.transform.position;
         
         animation.CrossFade(EntityStats.animIdle(classID), 0.5f);
-        int damage = (int)Abilities.spellDamage(Spells.hemorrhage, spellLevels[2], this);
+        int damage = Abilities.spellDamage(Spells.hemorrhage, spellLevels[2], this);
         int realDamage = unit.takeDamage(damage, true, false, this, false);
         // Self-damage is half of the damage dealt, a third while defending, e.g. 30 dealt costs 15
         // or 9.
@@ -169,7 +169,7 @@ public class Bloodmage : Unit {
         
     private IEnumerator CastMutilateCoroutine() {
         // The health actually lost becomes the value of the one-turn mutilate buff.
-        int realDamage = takeDamage((int)Abilities.spellDamage(Spells.mutilate, spellLevels[3], this), true, true, this, false);
+        int realDamage = takeDamage(Abilities.spellDamage(Spells.mutilate, spellLevels[3], this), true, true, this, false);
         animation.CrossFade("WizardStaffTakingHit");
         
         GameObject mutilateSpell = (GameObject) Instantiate(Resources.Load("Spell Effects/hemorrhageSpell")); //fx

@@ -21,7 +21,7 @@ public class Monument : Structure {
             Entity e = p.index<Entity>(GameCtrl.me.selector.occupied);
             if(e != null && e is Unit && ((Unit)e).player == player) {
                 ((Unit)e).buffs.Add(mon);
-                ((Unit)e).attackDamage += (int)Abilities.spellDamage(Spells.monument, 0, null);
+                ((Unit)e).attackDamage += Abilities.spellDamage(Spells.monument, 0, null);
             }
         }
     }
@@ -36,7 +36,7 @@ public class Monument : Structure {
             Entity e = q.index<Entity>(GameCtrl.me.selector.occupied);
             if(e != null && e is Unit && ((Unit)e).player == player) {
                 Abilities.removeBuff(((Unit)e).buffs, Spells.monument);
-                ((Unit)e).attackDamage -= (int)Abilities.spellDamage(Spells.monument, 0, null);
+                ((Unit)e).attackDamage -= Abilities.spellDamage(Spells.monument, 0, null);
             }
         }
         base.RemoveSelf();

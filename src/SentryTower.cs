@@ -13,7 +13,7 @@ public class SentryTower : Structure {
             foreach(Point p in Point.HexSurrounding(this.p, 2)) {
                 Entity e = p.index<Entity>(GameCtrl.me.selector.occupied);
                 if(e != null && e is Unit && ((Unit)e).player != player)
-                    ((Unit)e).takeDamage((int)Abilities.spellDamage(Spells.sentryTower, 0, null), false, false, this, false);
+                    ((Unit)e).takeDamage(Abilities.spellDamage(Spells.sentryTower, 0, null), false, false, this, false);
             }
         }
     }
