@@ -158,7 +158,7 @@ public class Champion : Unit {
 				
 				// Only the player whose turn it is sends the RPC, so a cast received from the
 				// network is not sent back out again.
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, shieldUnit.p.i, shieldUnit.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, shieldUnit.p.i, shieldUnit.p.j, (int)spell);}
 				break;
 			
 			// Sweep has no cooldown check and no cooldown is set, so only mana and action points
@@ -178,7 +178,7 @@ public class Champion : Unit {
 				curAxnPoints--;
 				curMana -= amount;
 				
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 
 				
 				break;
@@ -207,7 +207,7 @@ public class Champion : Unit {
 				
 				spellCD[2] = Abilities.spellCD(Spells.shield, spellLevels[2]);
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 
 				break;
 			

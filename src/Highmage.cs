@@ -150,7 +150,7 @@ public class Highmage : Unit {
 				curAxnPoints -- ;
 				
 				spellCD[1] = Abilities.spellCD (Spells.setAblaze, spellLevels[1]);		
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 2, ablazeTile.p.i, ablazeTile.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.TILE, ablazeTile.p.i, ablazeTile.p.j, (int)spell);}
 
 				break;
 			
@@ -193,7 +193,7 @@ public class Highmage : Unit {
 				curAxnPoints--;
 				curMana -= amount;
 				spellCD[2] = Abilities.spellCD (Spells.illusion, spellLevels[2]);
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, me.p.i, me.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, me.p.i, me.p.j, (int)spell);}
 				break;
 			
 			// casts meteor
@@ -226,7 +226,7 @@ public class Highmage : Unit {
 				spellCD[3] = Abilities.spellCD (Spells.meteor, spellLevels[3]);
 				curMana -= amount;
 				
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 2, targTile.p.i, targTile.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.TILE, targTile.p.i, targTile.p.j, (int)spell);}
 				break;
 		}
 		

@@ -141,7 +141,7 @@ public class Marauder : Unit {
 				spellCD[1] = Abilities.spellCD (Spells.intimidate, spellLevels[1]);
 				
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 				break;
 				
 			// single strike attack
@@ -191,7 +191,7 @@ public class Marauder : Unit {
 				
 				curMana -= amount;
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, maraudUnit2.p.i, maraudUnit2.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, maraudUnit2.p.i, maraudUnit2.p.j, (int)spell);}
 				break;
 			
 			// executes 3 powerful swings
@@ -236,7 +236,7 @@ public class Marauder : Unit {
 				
 				curMana -= amount;
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, maraudUnit3.p.i, maraudUnit3.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, maraudUnit3.p.i, maraudUnit3.p.j, (int)spell);}
 				break;
 
 		}

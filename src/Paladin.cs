@@ -68,7 +68,7 @@ public class Paladin : Unit {
 				// through the RPC and must not echo it back.
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 16);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.sacrifice);
 				}
                 break;
             }
@@ -104,7 +104,7 @@ public class Paladin : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 17);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.restore);
 				}
                 break;
             }
@@ -140,7 +140,7 @@ public class Paladin : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 2, t.p.i, t.p.j, 18);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.TILE, t.p.i, t.p.j, (int)Spells.sanctify);
 				}
                 break;
             }
@@ -166,7 +166,7 @@ public class Paladin : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 19);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.vowOfSilence);
 				}
                 break;
             }

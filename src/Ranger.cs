@@ -80,7 +80,7 @@ public class Ranger : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 2, t.p.i, t.p.j, 4);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.TILE, t.p.i, t.p.j, (int)Spells.setTrap);
 				}
                 break;
             }
@@ -116,7 +116,7 @@ public class Ranger : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 6);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.poisonShot);
 				}
                 break;
             }
@@ -149,7 +149,7 @@ public class Ranger : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 7);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.piercingShot);
 				}
                 break;
             }
@@ -211,7 +211,7 @@ public class Ranger : Unit {
 				
 				if (GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked) {
 					NetworkCtrl.me.networkView.RPC(
-						"castSpell", RPCMode.Others, this.entityID, 1, u.p.i, u.p.j, 5);
+						"castSpell", RPCMode.Others, this.entityID, (int)RequestType.UNIT, u.p.i, u.p.j, (int)Spells.haste);
 				}
 			}
 			    break;
