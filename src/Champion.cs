@@ -67,12 +67,12 @@ public class Champion : Unit {
 		
 		// Armor for this hit only. Shield replaces it with 9001, which takes normal and magic
 		// damage to zero, and it shows the buff to the enemy once it has been hit.
-		int load = armor;
+		int hitArmor = armor;
 		if (Abilities.hasBuff (buffs, Spells.shield)) { 
 			buffs[Abilities.buffIndex (buffs, Spells.shield)].visibleByEnemy = true;
-			load = 9001;
+			hitArmor = 9001;
 		} if (Abilities.hasBuff (buffs, Spells.shieldSlam)) {
-			load = (int)(load*Mathf.Max (buffs[Abilities.buffIndex(buffs,Spells.shieldSlam)].val,0));
+			hitArmor = (int)(hitArmor*Mathf.Max (buffs[Abilities.buffIndex(buffs,Spells.shieldSlam)].val,0));
 		}
 		
 		int reductAmount;
@@ -82,7 +82,7 @@ public class Champion : Unit {
 		if (puredamage)
 			reductAmount = amount;
 		else 
-			reductAmount = (int)(Mathf.Max(1f-load/(magic ? 1333f : 1000f),0)*amount);
+			reductAmount = (int)(Mathf.Max(1f-hitArmor/(magic ? 1333f : 1000f),0)*amount);
 		
 		curHealth-=reductAmount;
 		return reductAmount;

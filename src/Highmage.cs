@@ -168,32 +168,32 @@ public class Highmage : Unit {
 				}
 				
 				// The illusion target may belong to either player, and the range is 3.
-				Unit me = (Unit)target;
-				if (p.Distance (me.p) > 3) {
+				Unit copied = (Unit)target;
+				if (p.Distance (copied.p) > 3) {
 					GameCtrl.me.msg.addMessage ("Out of range.");
 					return false;
 				}
 				
-				if (Abilities.hasBuff (me.buffs, Spells.illusion)) {
+				if (Abilities.hasBuff (copied.buffs, Spells.illusion)) {
 					GameCtrl.me.msg.addMessage ("Cannot create an illusion of an illusion.");
 					return false;
 				}
 				
 				// findSpot returning the unit's own position is treated as no free hex.
-				Point coord = GameCtrl.me.map.findSpot (me.p, me.player);
+				Point coord = GameCtrl.me.map.findSpot (copied.p, copied.player);
 				
-				if (coord == me.p) {
+				if (coord == copied.p) {
 					GameCtrl.me.msg.addMessage ("No available spot to place illusion.");
 					return false;
 				}
 				
 				base.cast (target, spell);
-				StartCoroutine(CastIllusionCoroutine(coord,me));
+				StartCoroutine(CastIllusionCoroutine(coord,copied));
 				
 				curAxnPoints--;
 				curMana -= amount;
 				spellCD[2] = Abilities.spellCD (Spells.illusion, spellLevels[2]);
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, me.p.i, me.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, copied.p.i, copied.p.j, (int)spell);}
 				break;
 			
 			// casts meteor

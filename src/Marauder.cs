@@ -176,9 +176,9 @@ public class Marauder : Unit {
 				
 				StartCoroutine(CastStrikeCoroutine(maraudUnit2));
 				
-				int oopdamage = Abilities.spellDamage(Spells.strike, spellLevels[2], this);
+				int strikeDamage = Abilities.spellDamage(Spells.strike, spellLevels[2], this);
 				// Strike deals a random amount from 0 to full damage, inclusive.
-				int ouch = NetworkCtrl.range (0, oopdamage + 1);
+				int ouch = NetworkCtrl.range (0, strikeDamage + 1);
 				maraudUnit2.takeDamage(ouch, true, false, this);
 				
 				// A kill raises both current and maximum health by 3 per spell level.
