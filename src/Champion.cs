@@ -67,12 +67,12 @@ public class Champion : Unit {
 		
 		// Armor for this hit only. Shield replaces it with 9001, which takes normal and magic
 		// damage to zero, and it shows the buff to the enemy once it has been hit.
-		int load = armor;
+		int hitArmor = armor;
 		if (Abilities.hasBuff (buffs, Spells.shield)) { 
 			buffs[Abilities.buffIndex (buffs, Spells.shield)].visibleByEnemy = true;
-			load = 9001;
+			hitArmor = 9001;
 		} if (Abilities.hasBuff (buffs, Spells.shieldSlam)) {
-			load = (int)(load*Mathf.Max (buffs[Abilities.buffIndex(buffs,Spells.shieldSlam)].val,0));
+			hitArmor = (int)(hitArmor*Mathf.Max (buffs[Abilities.buffIndex(buffs,Spells.shieldSlam)].val,0));
 		}
 		
 		int reductAmount;
@@ -82,7 +82,7 @@ public class Champion : Unit {
 		if (puredamage)
 			reductAmount = amount;
 		else 
-			reductAmount = (int)(Mathf.Max(1f-load/(magic ? 1333f : 1000f),0)*amount);
+			reductAmount = (int)(Mathf.Max(1f-hitArmor/(magic ? 1333f : 1000f),0)*amount);
 		
 		curHealth-=reductAmount;
 		return reductAmount;
@@ -158,7 +158,7 @@ public class Champion : Unit {
 				
 				// Only the player whose turn it is sends the RPC, so a cast received from the
 				// network is not sent back out again.
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, shieldUnit.p.i, shieldUnit.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, shieldUnit.p.i, shieldUnit.p.j, (int)spell);}
 				break;
 			
 			// Sweep has no cooldown check and no cooldown is set, so only mana and action points
@@ -178,7 +178,7 @@ public class Champion : Unit {
 				curAxnPoints--;
 				curMana -= amount;
 				
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 
 				
 				break;
@@ -207,7 +207,7 @@ public class Champion : Unit {
 				
 				spellCD[2] = Abilities.spellCD(Spells.shield, spellLevels[2]);
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 
 				break;
 			

@@ -141,7 +141,7 @@ public class Marauder : Unit {
 				spellCD[1] = Abilities.spellCD (Spells.intimidate, spellLevels[1]);
 				
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 8, 0, 0, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.SELF, 0, 0, (int)spell);}
 				break;
 				
 			// single strike attack
@@ -176,9 +176,9 @@ public class Marauder : Unit {
 				
 				StartCoroutine(CastStrikeCoroutine(maraudUnit2));
 				
-				int oopdamage = Abilities.spellDamage(Spells.strike, spellLevels[2], this);
+				int strikeDamage = Abilities.spellDamage(Spells.strike, spellLevels[2], this);
 				// Strike deals a random amount from 0 to full damage, inclusive.
-				int ouch = NetworkCtrl.range (0, oopdamage + 1);
+				int ouch = NetworkCtrl.range (0, strikeDamage + 1);
 				maraudUnit2.takeDamage(ouch, true, false, this);
 				
 				// A kill raises both current and maximum health by 3 per spell level.
@@ -191,7 +191,7 @@ public class Marauder : Unit {
 				
 				curMana -= amount;
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, maraudUnit2.p.i, maraudUnit2.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, maraudUnit2.p.i, maraudUnit2.p.j, (int)spell);}
 				break;
 			
 			// executes 3 powerful swings
@@ -236,7 +236,7 @@ public class Marauder : Unit {
 				
 				curMana -= amount;
 				curAxnPoints--;
-				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, 1, maraudUnit3.p.i, maraudUnit3.p.j, (int)spell);}
+				if ( GameCtrl.me.activePlayer == GameCtrl.me.currentPlayer && GameProperties.networked ) { NetworkCtrl.me.networkView.RPC ( "castSpell", RPCMode.Others, entityID, (int)RequestType.UNIT, maraudUnit3.p.i, maraudUnit3.p.j, (int)spell);}
 				break;
 
 		}
