@@ -119,7 +119,7 @@ public class AudioCtrl : MonoBehaviour {
         // The fade lasts Rockslide.decay seconds, matching the one-second destroy delay.
         r.dying = true;
         rockslides.Remove(tile);
-        GameObject.Destroy(r.gameObject, 1f);
+        GameObject.Destroy(r.gameObject, Rockslide.decay);
     }
     
     public void playEffect() {
