@@ -76,11 +76,11 @@ public class FortressGUI :MonoBehaviour
 			GUI.Label(new Rect( 350 , 10 , 100, 20), GameCtrl.me.gold[GameCtrl.me.activePlayer] + "", text);
 		}
 		GUI.color = Color.white;
-		bool runfid = true;
+		bool buttonsAreActive = true;
 		// Each hover text receives whether an earlier one has already shown; once one returns true
 		// the rest are passed false, so only one tooltip is shown at a time.
-		runfid = !unitHoverText.Update(runfid);
-		runfid = !upgradeHoverText.Update(runfid);
+		buttonsAreActive = !unitHoverText.Update(buttonsAreActive);
+		buttonsAreActive = !upgradeHoverText.Update(buttonsAreActive);
 	}
 	
 	
