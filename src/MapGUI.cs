@@ -38,17 +38,16 @@ public class MapGUI : MonoBehaviour {
 		
 		// The end-turn button is positioned by its centre, and that centre is also the pivot for
 		// the spin.
-		Vector2 sin = new Vector2(w-373,h-50);
+		Vector2 center = new Vector2(w-373,h-50);
 		int lenx = 34;
 		int leny = 50;
-		Matrix4x4 ab = GUI.matrix;
+		Matrix4x4 savedMatrix = GUI.matrix;
 		// For tm going from 1 down to 0, the angle is 180*(1-tm)^2.3: about 3 degrees at 0.83 and
 		// 180 at 0. It eases out of the flip and ends level.
 		if(tm>0) {
-			float app = 180f*Mathf.Pow(1-tm,2.3f);
-			GUIUtility.RotateAroundPivot(app, sin);
+			GUIUtility.RotateAroundPivot(180f*Mathf.Pow(1-tm,2.3f), center);
 		}
-		if (GUI.Button(new Rect((int)(sin.x-lenx/2),(int)(sin.y-leny/2),lenx,leny), string.Empty, NextTurnButton)) {
+		if (GUI.Button(new Rect((int)(center.x-lenx/2),(int)(center.y-leny/2),lenx,leny), string.Empty, NextTurnButton)) {
 			if(!GameCtrl.me.splashup) {
 				if(GameCtrl.me.activePlayer!=GameCtrl.me.currentPlayer) {
 					GameCtrl.me.msg.addMessage("It is not your turn");
@@ -58,10 +57,10 @@ public class MapGUI : MonoBehaviour {
 		}
 		// The saved matrix is restored so that the rotation does not carry over to later GUI
 		// drawing.
-		GUI.matrix = ab;
+		GUI.matrix = savedMatrix;
 
 		// The hover hotspot uses the rectangle before rotation, not the rotated one.
-		nextTurnHoverText.hotspot = new Rect((int)(sin.x-lenx/2),(int)(sin.y-leny/2),lenx,leny);
+		nextTurnHoverText.hotspot = new Rect((int)(center.x-lenx/2),(int)(center.y-leny/2),lenx,leny);
 		nextTurnHoverText.Update(true);
 	}
 	void Update() {
