@@ -58,15 +58,13 @@ public class JoinGameMenu : MonoBehaviour {
             }
             t.text=hd.gameName;
             ms.data=hd;
-            Renderer r=g.renderer;
-            bool b=true;g.collider.enabled=b;r.enabled=b;
+            g.collider.enabled=true;g.renderer.enabled=true;
             i++;
         }
         // Spare rows from a longer earlier list are hidden and made unclickable, not destroyed.
         for(;i<curHosts.Count;i++){
             g=curHosts[i];
-            Renderer r=g.renderer;
-            bool b=false;g.collider.enabled=b;r.enabled=b;
+            g.collider.enabled=false;g.renderer.enabled=false;
         }
 	}
 }
