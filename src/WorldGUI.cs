@@ -67,7 +67,7 @@ public class WorldGUI : MonoBehaviour {
                 Tile t = p.index(GameCtrl.me.map.tilearray);
                 foreach (Buff b in t.buffs) {
                     if (b.spell == Spells.terramorph) {
-                        DrawAtPos(GameCtrl.me.map.HexPosition3D((Vector2)p, true) + 1.5f * Vector3.up, 32, 32, drawTerramorph);
+                        DrawAtPos(GameCtrl.me.map.HexPosition3D(p, true) + 1.5f * Vector3.up, 32, 32, drawTerramorph);
                     }
                 }
             }
