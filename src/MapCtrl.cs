@@ -402,7 +402,7 @@ public class MapCtrl : MonoBehaviour {
 	/// only if no term matches, as with a zero vector.
 	/// </summary>
 	public static Point ClosestEdge (Vector2 ij) {
-		float closestLength = Length((Vector2) ij);
+		float closestLength = Length(ij);
 		if (Mathf.Approximately(closestLength, ij.x))
 			return new Point (2, -1);
 		else if (Mathf.Approximately(closestLength, -ij.x))
