@@ -567,11 +567,11 @@ public class NetworkCtrl : MonoBehaviour {
 	{
 		Point p = new Point(i, j);
 		Entity u = GameCtrl.me.entities[caster];
-		if((req & 5) != 0)
+		if((req & (int)RequestType.ENTITY) != 0)
 			u.cast(p.index<Entity>(GameCtrl.me.selector.occupied), (Spells) spell);
-		else if((req & 2) != 0)
+		else if((req & (int)RequestType.TILE) != 0)
 			u.cast(p.index<Tile>(GameCtrl.me.map.tilearray), (Spells) spell);
-		else if(req == 8)
+		else if(req == (int)RequestType.SELF)
 			u.cast(u, (Spells) spell);
 	}
 	
