@@ -429,8 +429,7 @@ public class SelectionCtrl : MonoBehaviour
 			case SelectionMode.TARGET:
 				if (type == ClickType.LEFT)
 				{
-					FortressUpgrades? upg = requestWall;
-					if (upg != null)
+					if (requestWall != null)
 					{
 						// Without an edge direction from the click, the direction comes from the
 						// selection icon for that tile.
@@ -687,11 +686,11 @@ public class SelectionCtrl : MonoBehaviour
 	/// </summary>
 	public SiegeWalls getWallBoth(Point p, Point dir, out bool rev)
 	{
-		var me = getWall(p, dir);
-		if (rev = (me == null))
+		var wall = getWall(p, dir);
+		if (rev = (wall == null))
 			return getWall(p + dir, -dir);
 		else
-			return me;
+			return wall;
 	}
 
 	public bool replaceWall(Point p, Point dir, SiegeWalls wall)
