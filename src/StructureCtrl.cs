@@ -21,10 +21,10 @@ public class StructureCtrl : MonoBehaviour {
 	}
 	public bool CreateStructure(StructureType classID, int player) {
 		Point origin = fortress[player].p;
-		Point newUnit = GameCtrl.me.map.findSpot(origin, player);
+		Point spot = GameCtrl.me.map.findSpot(origin, player);
 		// findSpot hands back the origin itself when no free tile was found, so an unchanged point
 		// means failure.
-		return (newUnit != origin && CreateStructure(classID, player, newUnit));
+		return (spot != origin && CreateStructure(classID, player, spot));
 	}
 	public bool CreateStructure(StructureType classID, int player, Point coord) {
 		return CreateStructure(classID, player, coord, MapCtrl.D[Random.Range(0,6)]);
