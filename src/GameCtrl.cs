@@ -721,9 +721,9 @@ public class GameCtrl : MonoBehaviour {
 			for (int i = 0; i < GameProperties.nPlayers; i++) {
 				walkRate[i] = 1.5f;
 				if ((GameProperties.isAi[i] = br.ReadBoolean())) {
-					GameObject reader = new GameObject("AICtrl");
-					reader.transform.parent = transform;
-					enemyAi[i] = reader.AddComponent<AICtrl>();
+					GameObject aiObject = new GameObject("AICtrl");
+					aiObject.transform.parent = transform;
+					enemyAi[i] = aiObject.AddComponent<AICtrl>();
 					enemyAi[i].player = i;
 					walkRate[i] = 2f;
 					enemyAi[i].load(br);
